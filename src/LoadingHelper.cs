@@ -21,8 +21,8 @@ namespace DalleTra
         public static async Task<T> RunAsync<T>(Control owner, string message, Func<T> operation, Action<T> updateInterface = null)
         {
             // Both are checked before any window appears so bad arguments leave nothing on screen.
-            ArgumentNullException.ThrowIfNull(owner);
-            ArgumentNullException.ThrowIfNull(operation);
+            if (owner is null) throw new ArgumentNullException(nameof(owner));
+            if (operation is null) throw new ArgumentNullException(nameof(operation));
 
             using var loadingForm = new LoadingForm(message);
 

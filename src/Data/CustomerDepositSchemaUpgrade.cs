@@ -9,6 +9,50 @@ namespace DalleTra.Data
         private const string LockName = "DalleTraLAN.Development.MasterReset";
         internal static readonly string[] PreviousTables = { "ApplicationSettings","AuditLogs","Categories","CreditPayments","CreditSales","Customers","DailyCashOpening","DailyNonCashOpening","ExpenseCategories","Expenses","InventoryItems","InventoryPurchases","InventoryUnits","ProductInventory","Products","Sales","SaleItems","SalePayments","StockMovements","Suppliers","Users" };
         internal static readonly string[] NewTables = { "CustomerDeposits", "CustomerDepositTransactions" };
+        /// <summary>
+        /// The deposit tables, created by the protected upgrade below and by fresh SERVER
+        /// provisioning; VerifyNew23Tables checks exactly this layout.
+        /// </summary>
+        internal const string CreateCustomerDepositsSql = @"CREATE TABLE CustomerDeposits (
+    Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    DepositNumber VARCHAR(64) NOT NULL,
+    CustomerId INT NOT NULL,
+    JobDescription VARCHAR(500) NOT NULL,
+    ExpectedDate DATE NULL,
+    CreatedByUserId INT NOT NULL,
+    CreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE KEY UX_CustomerDeposits_Number (DepositNumber),
+    INDEX IX_CustomerDeposits_CustomerId (CustomerId),
+    CONSTRAINT FK_CustomerDeposits_Customers
+        FOREIGN KEY (CustomerId) REFERENCES Customers(Id),
+    CONSTRAINT FK_CustomerDeposits_Users
+        FOREIGN KEY (CreatedByUserId) REFERENCES Users(Id)
+) ENGINE=InnoDB;";
+        internal const string CreateCustomerDepositTransactionsSql = @"CREATE TABLE CustomerDepositTransactions (
+    Id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    DepositId INT NOT NULL,
+    TransactionType VARCHAR(24) NOT NULL,
+    Amount DECIMAL(18,2) NOT NULL,
+    PaymentMethod VARCHAR(50) NULL,
+    Reference VARCHAR(255) NULL,
+    Notes VARCHAR(500) NULL,
+    SaleId INT NULL,
+    UserId INT NOT NULL,
+    OperationId CHAR(36) NOT NULL,
+    CreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    UNIQUE KEY UX_CustomerDepositTransactions_Operation (OperationId),
+    INDEX IX_CustomerDepositTransactions_Deposit (DepositId, Id),
+    INDEX IX_CustomerDepositTransactions_Sale (SaleId),
+    CONSTRAINT FK_CustomerDepositTransactions_Deposit
+        FOREIGN KEY (DepositId) REFERENCES CustomerDeposits(Id),
+    CONSTRAINT FK_CustomerDepositTransactions_Sale
+        FOREIGN KEY (SaleId) REFERENCES Sales(Id),
+    CONSTRAINT FK_CustomerDepositTransactions_User
+        FOREIGN KEY (UserId) REFERENCES Users(Id),
+    CONSTRAINT CHK_CustomerDepositTransactions_Amount CHECK (Amount > 0),
+    CONSTRAINT CHK_CustomerDepositTransactions_Type
+        CHECK (TransactionType IN ('Received','Refund','AppliedToSale'))
+) ENGINE=InnoDB;";
 
         /// <summary>
         /// The normal path checks the owner, lock and identity first. The recovery variant below
@@ -55,50 +99,12 @@ namespace DalleTra.Data
             // already exists from an earlier attempt, this throws before CREATE TABLE, so creation
             // never runs twice.
             VerifyTableSet(root, PreviousTables);
-            using (var command = new MySqlCommand(@"CREATE TABLE CustomerDeposits (
-    Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    DepositNumber VARCHAR(64) NOT NULL,
-    CustomerId INT NOT NULL,
-    JobDescription VARCHAR(500) NOT NULL,
-    ExpectedDate DATE NULL,
-    CreatedByUserId INT NOT NULL,
-    CreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    UNIQUE KEY UX_CustomerDeposits_Number (DepositNumber),
-    INDEX IX_CustomerDeposits_CustomerId (CustomerId),
-    CONSTRAINT FK_CustomerDeposits_Customers
-        FOREIGN KEY (CustomerId) REFERENCES Customers(Id),
-    CONSTRAINT FK_CustomerDeposits_Users
-        FOREIGN KEY (CreatedByUserId) REFERENCES Users(Id)
-) ENGINE=InnoDB;", root))
+            using (var command = new MySqlCommand(CreateCustomerDepositsSql, root))
                 command.ExecuteNonQuery();
             // DDL in MySQL commits implicitly, so if this second statement fails, CustomerDeposits
             // stays behind. The set then matches neither 21 nor 23 tables, and the verify methods
             // reject it.
-            using (var command = new MySqlCommand(@"CREATE TABLE CustomerDepositTransactions (
-    Id BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    DepositId INT NOT NULL,
-    TransactionType VARCHAR(24) NOT NULL,
-    Amount DECIMAL(18,2) NOT NULL,
-    PaymentMethod VARCHAR(50) NULL,
-    Reference VARCHAR(255) NULL,
-    Notes VARCHAR(500) NULL,
-    SaleId INT NULL,
-    UserId INT NOT NULL,
-    OperationId CHAR(36) NOT NULL,
-    CreatedAt DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    UNIQUE KEY UX_CustomerDepositTransactions_Operation (OperationId),
-    INDEX IX_CustomerDepositTransactions_Deposit (DepositId, Id),
-    INDEX IX_CustomerDepositTransactions_Sale (SaleId),
-    CONSTRAINT FK_CustomerDepositTransactions_Deposit
-        FOREIGN KEY (DepositId) REFERENCES CustomerDeposits(Id),
-    CONSTRAINT FK_CustomerDepositTransactions_Sale
-        FOREIGN KEY (SaleId) REFERENCES Sales(Id),
-    CONSTRAINT FK_CustomerDepositTransactions_User
-        FOREIGN KEY (UserId) REFERENCES Users(Id),
-    CONSTRAINT CHK_CustomerDepositTransactions_Amount CHECK (Amount > 0),
-    CONSTRAINT CHK_CustomerDepositTransactions_Type
-        CHECK (TransactionType IN ('Received','Refund','AppliedToSale'))
-) ENGINE=InnoDB;", root))
+            using (var command = new MySqlCommand(CreateCustomerDepositTransactionsSql, root))
                 command.ExecuteNonQuery();
         }
         /// <summary>

@@ -778,7 +778,7 @@ FROM
                     "Only administrators can manage income categories.");
             }
 
-            ArgumentNullException.ThrowIfNull(categoryNames);
+            if (categoryNames is null) throw new ArgumentNullException(nameof(categoryNames));
 
             // The built-in categories are kept out of the stored list, and comparison ignores
             // case, so "interest" is rejected too.
@@ -1018,12 +1018,12 @@ ON DUPLICATE KEY UPDATE
 
             byte[] salt = RandomNumberGenerator.GetBytes(SaltSize);
 
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(
+            using var deriveBytes = new Rfc2898DeriveBytes(
                 password,
                 salt,
                 PasswordIterations,
-                HashAlgorithmName.SHA256,
-                HashSize);
+                HashAlgorithmName.SHA256);
+            byte[] hash = deriveBytes.GetBytes(HashSize);
 
             return
                 $"{HashPrefix}${PasswordIterations}${Convert.ToBase64String(salt)}${Convert.ToBase64String(hash)}";
@@ -1064,8 +1064,9 @@ ON DUPLICATE KEY UPDATE
                 byte[] storedHashBytes =
                     Convert.FromBase64String(parts[3]);
 
+                using var deriveBytes = new Rfc2898DeriveBytes(password, salt, iterations, HashAlgorithmName.SHA256);
                 byte[] computedHash =
-                    Rfc2898DeriveBytes.Pbkdf2(password, salt, iterations, HashAlgorithmName.SHA256, storedHashBytes.Length);
+                    deriveBytes.GetBytes(storedHashBytes.Length);
 
                 // Comparison time does not depend on where the bytes first differ.
                 return CryptographicOperations.FixedTimeEquals(

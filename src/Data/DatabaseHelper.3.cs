@@ -174,30 +174,30 @@ WHERE Id = @DepositId;";
 
             // The deposit row is written first, with the deposit number as its reference, so the
             // deposit portion appears as its own allocation in the group.
+            var repaymentContext = new RepaymentTransactionContext
+            {
+                connection = conn,
+                transaction = tx,
+                creditSaleId = creditSaleId,
+                paymentDate = paymentDate,
+                savedNotes = savedNotes
+            };
             if (usesDeposit)
             {
-                InsertRepaymentRow(
-                    conn,
-                    tx,
-                    creditSaleId,
-                    paymentDate,
-                    depositApplied,
+                AddCreditRepaymentAllocation(
                     customerDepositMethod,
+                    depositApplied,
                     depositNumber,
-                    savedNotes);
+                    ref repaymentContext);
             }
 
             foreach (SalePaymentData row in newPayments!)
             {
-                InsertRepaymentRow(
-                    conn,
-                    tx,
-                    creditSaleId,
-                    paymentDate,
-                    row.Amount,
+                AddCreditRepaymentAllocation(
                     row.PaymentMethod,
+                    row.Amount,
                     row.Reference,
-                    savedNotes);
+                    ref repaymentContext);
             }
 
             string allocationText = (usesDeposit

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using MySqlConnector;
-using DalleTra.Forms;
 
 namespace DalleTra.Data
 {

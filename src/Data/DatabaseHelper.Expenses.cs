@@ -70,8 +70,8 @@ WHERE Id = @JobId;";
                     jobId.ToString(),
                     $"Pending job #{jobId} permanently deleted. " +
                     $"Reason: {reason}",
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
             }
@@ -245,7 +245,7 @@ VALUES
                     "Income Recorded",
                     incomeId.ToString(),
                     $"Recorded Other Income: {description}",
-                    afterData:
+                    newValues:
                         $"Income Date: {incomeDate:yyyy-MM-dd HH:mm:ss}\r\n" +
                         $"Category: {category}\r\n" +
                         $"Description: {description}\r\n" +
@@ -253,8 +253,8 @@ VALUES
                         $"Payment Method: {paymentMethod}\r\n" +
                         $"Reference: {reference}\r\n" +
                         $"Notes: {notes}",
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
                 return incomeId;
@@ -451,11 +451,11 @@ WHERE Id = @IncomeId
                     "Income Voided",
                     incomeId.ToString(),
                     $"Other Income transaction #{incomeId} voided.",
-                    beforeData: "Status: Active",
-                    afterData: "Status: Voided\r\n" +
+                    oldValues: "Status: Active",
+                    newValues: "Status: Voided\r\n" +
                                $"Reason: {reason}",
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
             }
@@ -612,15 +612,15 @@ SELECT LAST_INSERT_ID();";
                     "Expense Created",
                     newExpenseId.ToString(),
                     $"Recorded expense: {description.Trim()}",
-                    afterData:
+                    newValues:
                         $"Expense Date: {expenseDate:yyyy-MM-dd HH:mm:ss}\r\n" +
                         $"Category ID: {expenseCategoryId}\r\n" +
                         $"Description: {description.Trim()}\r\n" +
                         $"Amount: {amount:N2}\r\n" +
                         $"Payment Method: {paymentMethod?.Trim() ?? "(None)"}\r\n" +
                         $"Notes: {notes?.Trim() ?? "(None)"}",
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
             }
@@ -821,8 +821,8 @@ WHERE Id = @ExpenseId;";
                     $"Updated expense: {description.Trim()}",
                     beforeData,
                     afterData,
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
             }
@@ -955,8 +955,8 @@ WHERE Id = @ExpenseId;";
                     $"Deleted expense: {oldDescription}",
                     beforeData,
                     null,
-                    connection: conn,
-                    transaction: tx);
+                    existingConnection: conn,
+                    existingTransaction: tx);
 
                 tx.Commit();
             }

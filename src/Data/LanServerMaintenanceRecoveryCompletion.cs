@@ -60,9 +60,9 @@ internal static class LanServerMaintenanceRecoveryCompletion
             if (Number(
                 root,
                 "SELECT (SELECT COUNT(*) FROM mysql.user "
-                + "WHERE User='tordarel_lan' AND Super_priv='Y') + "
+                + "WHERE User='gichosquare_lan' AND Super_priv='Y') + "
                 + "(SELECT COUNT(*) FROM mysql.global_grants "
-                + "WHERE USER='tordarel_lan' "
+                + "WHERE USER='gichosquare_lan' "
                 + "AND PRIV='CONNECTION_ADMIN')") != 0L)
                 throw new InvalidOperationException(
                     "The LAN application account has unsafe "
@@ -263,9 +263,9 @@ internal static class LanServerMaintenanceRecoveryCompletion
 
             if (Number(root,
                   "SELECT (SELECT COUNT(*) FROM mysql.user "
-                  + " WHERE User='tordarel_lan' AND Super_priv='Y') + "
+                  + " WHERE User='gichosquare_lan' AND Super_priv='Y') + "
                   + "(SELECT COUNT(*) FROM mysql.global_grants "
-                  + " WHERE USER='tordarel_lan' "
+                  + " WHERE USER='gichosquare_lan' "
                   + "AND PRIV='CONNECTION_ADMIN')") != 0L)
             {
                 throw new InvalidOperationException(
@@ -484,9 +484,9 @@ internal static class LanServerMaintenanceRecoveryCompletion
             locked = true;
             if (Number(root,
                   "SELECT (SELECT COUNT(*) FROM mysql.user "
-                  + " WHERE User='tordarel_lan' AND Super_priv='Y') + "
+                  + " WHERE User='gichosquare_lan' AND Super_priv='Y') + "
                   + "(SELECT COUNT(*) FROM mysql.global_grants "
-                  + " WHERE USER='tordarel_lan' "
+                  + " WHERE USER='gichosquare_lan' "
                   + " AND PRIV='CONNECTION_ADMIN')") != 0L)
                 throw new InvalidOperationException(
                     "Application-account privileges are not safe for recovery.");
@@ -856,9 +856,9 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 || Number(root, "SELECT @@GLOBAL.super_read_only") != 0L
                 || Number(root,
                     "SELECT (SELECT COUNT(*) FROM mysql.user "
-                    + "WHERE User='tordarel_lan' AND Super_priv='Y') + "
+                    + "WHERE User='gichosquare_lan' AND Super_priv='Y') + "
                     + "(SELECT COUNT(*) FROM mysql.global_grants "
-                    + "WHERE USER='tordarel_lan' "
+                    + "WHERE USER='gichosquare_lan' "
                     + "AND PRIV='CONNECTION_ADMIN')") != 0L)
                 throw new InvalidOperationException(
                     "Protected SERVER recovery is not owned.");

@@ -95,6 +95,25 @@ internal static class MySqlDatabaseInitializer
         // Tables are built before the application account exists. The account's grant then covers
         // a complete schema.
         InitializeDatabase(schemaBuilder.ConnectionString);
+        // A fresh SERVER gets the later tables too, in the layouts the maintenance code verifies,
+        // so it starts with the full 27-table schema rather than needing the protected upgrades.
+        using (MySqlConnection schemaConnection = CreateConnection(schemaBuilder.ConnectionString))
+        {
+            schemaConnection.Open();
+            foreach (string statement in new[]
+            {
+                CustomerDepositSchemaUpgrade.CreateCustomerDepositsSql,
+                CustomerDepositSchemaUpgrade.CreateCustomerDepositTransactionsSql,
+                PendingOrderSchemaDefinition.CreatePendingOrdersSql,
+                PendingOrderSchemaDefinition.CreatePendingOrderItemsSql,
+                CreateOtherIncomeSql,
+                CreatePendingJobsSql
+            })
+            {
+                using MySqlCommand createTableCommand = new(statement, schemaConnection);
+                _ = createTableCommand.ExecuteNonQuery();
+            }
+        }
 
         // 32 random bytes give 64 uppercase hex characters. The fixed "!aA3" suffix adds a symbol,
         // a lowercase letter, an uppercase letter and a digit, for 68 characters in total. The hex
@@ -103,7 +122,7 @@ internal static class MySqlDatabaseInitializer
                                          System.Security.Cryptography.RandomNumberGenerator.GetBytes(32))
                                      + "!aA3";
         using (MySqlCommand createAccountCommand = new(
-            $"CREATE USER 'tordarel_lan'@'%' IDENTIFIED BY '{applicationPassword}'",
+            $"CREATE USER 'gichosquare_lan'@'%' IDENTIFIED BY '{applicationPassword}'",
             connection))
         {
             _ = createAccountCommand.ExecuteNonQuery();
@@ -112,7 +131,7 @@ internal static class MySqlDatabaseInitializer
         // The account gets row-level rights only. It cannot create, alter or drop tables, so
         // schema changes must run under an administrator.
         using (MySqlCommand grantCommand = new(
-            $"GRANT SELECT, INSERT, UPDATE, DELETE ON `{DatabaseName}`.* TO 'tordarel_lan'@'%'",
+            $"GRANT SELECT, INSERT, UPDATE, DELETE ON `{DatabaseName}`.* TO 'gichosquare_lan'@'%'",
             connection))
         {
             _ = grantCommand.ExecuteNonQuery();
@@ -171,8 +190,8 @@ internal static class MySqlDatabaseInitializer
         using MySqlCommand accountCommand = new(
             "SELECT COUNT(*) FROM mysql.user WHERE User = @Account",
             connection);
-        accountCommand.Parameters.AddWithValue("@Account", "tordarel_lan");
-        // The account is matched by user name on any host, so an entry for 'tordarel_lan' under a
+        accountCommand.Parameters.AddWithValue("@Account", "gichosquare_lan");
+        // The account is matched by user name on any host, so an entry for 'gichosquare_lan' under a
         // different host still counts as existing.
         bool accountExists = Convert.ToInt64(accountCommand.ExecuteScalar()) > 0;
 

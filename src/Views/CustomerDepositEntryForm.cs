@@ -82,30 +82,15 @@ internal sealed class CustomerDepositEntryForm : Form
     }
     private static void CapitalizeWords(TextBox box)
     {
-        var chars = box.Text.ToCharArray();
-        var startOfWord = true;
-        var changed = false;
-        for (var index = 0; index < chars.Length; index++)
-        {
-            if (char.IsLetter(chars[index]))
-            {
-                var replacement = startOfWord
-                    ? char.ToUpper(chars[index], CultureInfo.CurrentCulture)
-                    : char.ToLower(chars[index], CultureInfo.CurrentCulture);
-                if (chars[index] != replacement) { chars[index] = replacement; changed = true; }
-                startOfWord = false;
-            }
-            else if (char.IsDigit(chars[index])) startOfWord = false;
-            else if (chars[index] is not '\'' and not '’') startOfWord = true;
-        }
+        var formatted = Helpers.TitleCaseHelper.Format(box.Text);
         // Returning when nothing changed stops the TextChanged handler from re-entering itself
         // endlessly, since setting Text raises TextChanged again.
-        if (!changed) return;
+        if (formatted == box.Text) return;
         // Rewriting Text resets the caret, so the selection is saved first and restored after;
         // without it typing would jump the cursor to the start on every corrected letter.
         var cursor = box.SelectionStart;
         var length = box.SelectionLength;
-        box.Text = new string(chars);
+        box.Text = formatted;
         box.Select(cursor, length);
     }
     private void LoadCustomers(int selectedId=0){_customer.DataSource=DatabaseHelper.GetCustomers();_customer.DisplayMember="Name";_customer.ValueMember="Id";if(selectedId!=0)_customer.SelectedValue=selectedId;}

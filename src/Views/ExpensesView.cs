@@ -1,7 +1,6 @@
 using DalleTra.Data;
 using DalleTra.Helpers;
 using MySqlConnector;
-using DalleTra.Services;
 using System;
 using System.Data;
 using System.Drawing;

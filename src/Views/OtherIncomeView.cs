@@ -25,7 +25,7 @@ public sealed class OtherIncomeView : UserControl
     private readonly Button _void = CreateButton("Void Selected", Color.Firebrick);
     private readonly DateTimePicker _from = new() { Format = DateTimePickerFormat.Short, Width = 115 };
     private readonly DateTimePicker _to = new() { Format = DateTimePickerFormat.Short, Width = 115 };
-    private readonly TextBox _search = new() { Width = 210, PlaceholderText = "Search income history" };
+    private readonly TextBox _search = new() { Width = 210 };
     private readonly Label _total = new() { AutoSize = true, Font = new Font("Segoe UI", 10F, FontStyle.Bold) };
     private readonly DataGridView _history = new();
     private bool _historyLoading;
@@ -81,7 +81,7 @@ public sealed class OtherIncomeView : UserControl
 
         var filters = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = false, WrapContents = true, Padding = new Padding(10, 5, 10, 0) };
         AddFilter(filters, "From", _from); AddFilter(filters, "To", _to);
-        filters.Controls.Add(_search);
+        AddFilter(filters, "Search income history", _search);
         var refresh = CreateButton("Filter", Color.FromArgb(50, 65, 75)); refresh.Width = 140; filters.Controls.Add(refresh);
         _void.Width = 130; _void.Enabled = false; filters.Controls.Add(_void);
         _total.Text = "Active income: 0.00"; _total.Margin = new Padding(15, 7, 3, 3);

@@ -764,5 +764,56 @@ namespace DalleTra.Views
                 Color.White,
                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine);
         }
+
+        private static Button CreateAdminButton(string text, Color color, int width)
+        {
+            var button = new Button
+            {
+                Text = text,
+                Size = new Size(width, 32),
+                BackColor = color,
+                ForeColor = Color.White,
+                FlatStyle = FlatStyle.Flat,
+                Cursor = Cursors.Hand,
+                Font = new Font("Segoe UI", 9F, FontStyle.Bold),
+                Margin = new Padding(3, 3, 8, 3),
+                UseVisualStyleBackColor = false
+            };
+            button.FlatAppearance.BorderSize = 0;
+            return button;
+        }
+
+        private static Label CreateFilterCaption(string text, int width)
+        {
+            return new Label
+            {
+                Text = text,
+                AutoSize = false,
+                Size = new Size(width, 28),
+                TextAlign = ContentAlignment.MiddleLeft,
+                Font = new Font("Segoe UI", 9F, FontStyle.Bold),
+                Margin = new Padding(3, 3, 0, 0)
+            };
+        }
+
+        /// <summary>
+        /// The grid is added before its header: the control added last docks first, so the
+        /// top-docked header takes the top strip and the fill-docked grid the rest below it.
+        /// </summary>
+        private static void CreateSectionHeader(Control parent, string title, DataGridView grid)
+        {
+            parent.Controls.Add(grid);
+            parent.Controls.Add(new Label
+            {
+                Text = title,
+                Dock = DockStyle.Top,
+                Height = 28,
+                TextAlign = ContentAlignment.MiddleLeft,
+                Padding = new Padding(6, 0, 0, 0),
+                BackColor = Color.DarkSlateGray,
+                ForeColor = Color.White,
+                Font = new Font("Segoe UI", 9.5F, FontStyle.Bold)
+            });
+        }
     }
 }

@@ -1,0 +1,123 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using DalleTra.Data;
+using DalleTra.Printing;
+
+namespace DalleTra
+{
+    internal static class Program
+    {
+        internal const string PasswordVariable = "GICHOSQUARE_LAN_MYSQL_PASSWORD";
+
+        [STAThread]
+        private static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            PdfSharp.Fonts.GlobalFontSettings.FallbackFontResolver = new ConsolasFallbackFontResolver();
+
+            // A computer with no application password has no database yet: it becomes the SERVER.
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable))
+                && string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable, EnvironmentVariableTarget.User)))
+            {
+                using var serverSetup = new SetupForm(
+                    "Set Up the SERVER",
+                    "No LAN database is configured on this computer. Enter the local MySQL Server administrator account to create the DalleTra database on this computer.",
+                    new[] { "MySQL Administrator User", "MySQL Administrator Password" },
+                    new[] { false, true },
+                    "Set Up SERVER",
+                    values => ProvisionServer(values[0], values[1]));
+                if (serverSetup.ShowDialog() != DialogResult.OK) return;
+            }
+
+            try
+            {
+                if (!DatabaseHelper.HasAnyUsers() && !CreateFirstAdministrator()) return;
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("DalleTra could not reach the LAN database.\n\n" + ex.Message,
+                    "DalleTra", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
+            // Each pass is one session: sign in, work in the main window, and come back here
+            // after logout. Closing the login or the main window ends the program.
+            while (true)
+            {
+                using (var login = new LoginForm())
+                {
+                    if (login.ShowDialog() != DialogResult.OK) return;
+                }
+                using var mainForm = new MainForm();
+                Application.Run(mainForm);
+                if (!mainForm.LoggedOut) return;
+            }
+        }
+
+        /// <summary>
+        /// Creates the LAN database and application account on this computer's MySQL Server, keeps
+        /// the account's password where DatabaseHelper reads it, and marks provisioning complete.
+        /// </summary>
+        internal static void ProvisionServer(string administratorUser, string administratorPassword)
+        {
+            var status = MySqlDatabaseInitializer.InspectLocalServer(administratorUser, administratorPassword);
+            if (!status.CanCreateFreshServer)
+            {
+                throw new InvalidOperationException(
+                    (status.DevelopmentSchemaExists ? "The LAN database already exists on this MySQL Server. " : string.Empty)
+                    + (status.LanAccountExists ? "The LAN MySQL account already exists on this MySQL Server. " : string.Empty)
+                    + "An existing installation is never recreated; nothing was changed.");
+            }
+            string applicationPassword = MySqlDatabaseInitializer.ProvisionFreshLocalServer(administratorUser, administratorPassword);
+            Environment.SetEnvironmentVariable(PasswordVariable, applicationPassword);
+            Environment.SetEnvironmentVariable(PasswordVariable, applicationPassword, EnvironmentVariableTarget.User);
+            string lanRoot = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DalleTraLAN_DEV_MYSQL");
+            Directory.CreateDirectory(lanRoot);
+            File.WriteAllText(Path.Combine(lanRoot, "provisioning.complete"), DateTime.UtcNow.ToString("o"));
+        }
+
+        /// <summary>
+        /// Initial setup: the first administrator, then the recovery code, which initial setup
+        /// cannot finish without. The new administrator is signed in for the recovery code's
+        /// audit entry and signed out again before the login window.
+        /// </summary>
+        private static bool CreateFirstAdministrator()
+        {
+            using var adminSetup = new SetupForm(
+                "Create the Administrator",
+                "No user accounts exist yet. Create the first administrator account for this business.",
+                new[] { "Username", "Full Name", "Password", "Confirm Password" },
+                new[] { false, false, true, true },
+                "Create Administrator",
+                values => CreateAdministrator(values[0], values[1], values[2], values[3]));
+            if (adminSetup.ShowDialog() != DialogResult.OK) return false;
+            try
+            {
+                using var recoveryCode = new AdminRecoveryCodeForm(initialSetupMode: true);
+                return recoveryCode.ShowDialog() == DialogResult.OK;
+            }
+            finally
+            {
+                UserSession.Clear();
+            }
+        }
+
+        internal static void CreateAdministrator(string username, string fullName, string password, string confirmPassword)
+        {
+            if (password != confirmPassword)
+            {
+                throw new ArgumentException("The passwords do not match.");
+            }
+            DatabaseHelper.CreateUser(username, fullName, password, "Admin");
+            DatabaseHelper.ValidateLogin(username, password, out int userId, out string loggedUsername,
+                out string loggedFullName, out string role);
+            UserSession.CurrentUserId = userId;
+            UserSession.CurrentUsername = loggedUsername;
+            UserSession.CurrentFullName = loggedFullName;
+            UserSession.CurrentRole = role;
+        }
+    }
+}
