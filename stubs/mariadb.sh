@@ -60,6 +60,6 @@ SQL
 case "${1:-start}" in
     start) start ;;
     stop) stop ;;
-    reset) stop; rm -rf "$ROOT"; start ;;
+    reset) stop; rm -rf "${ROOT:?}"/*; start ;;
     *) echo "usage: $0 [start|stop|reset]" >&2; exit 2 ;;
 esac
