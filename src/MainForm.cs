@@ -33,7 +33,7 @@ namespace DalleTra
         {
             _pages = new List<Page>
             {
-                new("Dashboard", () => new DashboardView(),
+                new("Dashboard", CreateDashboard,
                     view => Run(((DashboardView)view).RefreshDashboardGlobal)),
                 new("Sales History", () => new SalesHistoryView(),
                     view => ((SalesHistoryView)view).RefreshSalesHistoryGlobalAsync()),
@@ -102,6 +102,22 @@ namespace DalleTra
             Controls.Add(sidebar);
 
             Load += (_, _) => _navigation.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// The dashboard's pending-jobs shortcut is shown when the database has the PendingJobs
+        /// table. It opens the pending-jobs list, and each change there refreshes its counter.
+        /// </summary>
+        private DashboardView CreateDashboard()
+        {
+            var dashboard = new DashboardView();
+            dashboard.ConfigurePendingJobsShortcut(DatabaseHelper.PendingJobsTableExists());
+            dashboard.PendingJobsRequested += (_, _) =>
+            {
+                using var jobs = new PendingJobsForm(() => dashboard.ConfigurePendingJobsShortcut(true));
+                jobs.ShowDialog(this);
+            };
+            return dashboard;
         }
 
         private static Task Run(Action refresh)

@@ -116,6 +116,26 @@ WHERE Id = @JobId;";
         }
 
         /// <summary>
+        /// True when this database has the PendingJobs table; a SERVER from before the Pending Jobs
+        /// upgrade has none, and the dashboard shortcut stays hidden there.
+        /// </summary>
+        public static bool PendingJobsTableExists()
+        {
+            using var conn = GetConnection();
+            conn.Open();
+
+            using var cmd = new MySqlCommand(
+                @"SELECT COUNT(*)
+FROM information_schema.TABLES
+WHERE TABLE_SCHEMA = DATABASE()
+  AND TABLE_NAME = 'PendingJobs'
+  AND TABLE_TYPE = 'BASE TABLE';",
+                conn);
+
+            return Convert.ToInt64(cmd.ExecuteScalar()) != 0;
+        }
+
+        /// <summary>
         /// Records a non-appointment, non-product other income transaction.
         /// </summary>
         public static int RecordOtherIncome(
