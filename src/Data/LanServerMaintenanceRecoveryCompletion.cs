@@ -684,7 +684,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
             backup = new UTF8Encoding(false, true)
                 .GetString(Convert.FromBase64String(encoded));
             if (backup.Length > 2048
-                || !Path.IsPathFullyQualified(backup))
+                || !LanServerMaintenanceRecoveryCoordinator.IsPathFullyQualified(backup))
                 throw new FormatException();
             // The path is already fully qualified. Normalizing it lets the file-name prefix test
             // below see the real final segment.

@@ -1133,7 +1133,7 @@ internal static class LanServerMaintenanceRecoveryCoordinator
             string path = new UTF8Encoding(false, true).GetString(Convert.FromBase64String(encoded));
             // Only fully qualified paths are accepted, so the result never depends on the current
             // working directory.
-            if (path.Length > 2048 || !Path.IsPathFullyQualified(path))
+            if (path.Length > 2048 || !IsPathFullyQualified(path))
                 throw new FormatException();
             return Path.GetFullPath(path);
         }
@@ -1141,6 +1141,18 @@ internal static class LanServerMaintenanceRecoveryCoordinator
         {
             throw new InvalidDataException("Recovery evidence contains an invalid file path.");
         }
+    }
+
+    /// <summary>
+    /// Path.IsPathFullyQualified for net48: a path is fully qualified when it is rooted and its
+    /// root stays the same once made absolute, so "C:\x", "\\server\share\x" and "/x" are, and
+    /// "x", "\x" and "C:x" (relative to the current drive or folder) are not.
+    /// </summary>
+    internal static bool IsPathFullyQualified(string path)
+    {
+        string normalized = path.Replace(Path.AltDirectorySeparatorChar, Path.DirectorySeparatorChar);
+        return Path.IsPathRooted(normalized) && string.Equals(Path.GetPathRoot(normalized),
+            Path.GetPathRoot(Path.GetFullPath(normalized)), StringComparison.OrdinalIgnoreCase);
     }
 
     private static bool ValidStageName(string value)

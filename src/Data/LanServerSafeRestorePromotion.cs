@@ -454,11 +454,11 @@ internal static class LanServerSafeRestorePromotion
         var pending25 = deposit23.Concat(PendingOrderSchemaInspection.PendingTables).ToArray();
         // Layouts that include the pending-order tables also get a deeper structural check before
         // they are accepted.
-        if (names.SetEquals(pending25)) { PendingOrderSchemaDefinition.Verify25Tables(root, requirePayments: false, requireDiscount: false, requireSmsSnapshot: false); return pending25; }
+        if (names.SetEquals(pending25)) { PendingOrderSchemaDefinition.Verify25Tables(root, false, false, false); return pending25; }
         var other26 = pending25.Concat(new[] { "OtherIncome" }).ToArray();
-        if (names.SetEquals(other26)) { PendingOrderSchemaDefinition.Verify26Tables(root, requirePayments: false, requireDiscount: false); return other26; }
+        if (names.SetEquals(other26)) { PendingOrderSchemaDefinition.Verify26Tables(root, false, false); return other26; }
         var pendingJobs27 = other26.Concat(new[] { "PendingJobs" }).ToArray();
-        if (names.SetEquals(pendingJobs27)) { PendingOrderSchemaDefinition.Verify27Tables(root, requirePayments: false); return pendingJobs27; }
+        if (names.SetEquals(pendingJobs27)) { PendingOrderSchemaDefinition.Verify27Tables(root, false); return pendingJobs27; }
         throw new InvalidDataException("Safe Restore requires a complete 21-, 23-, 25- or 26-table structure.");
     }
 

@@ -325,8 +325,7 @@ internal static class LanServerSafeRestoreStaging
                     // schema.
                     if (line.StartsWith("CREATE DATABASE ", StringComparison.OrdinalIgnoreCase) &&
                         line.Contains("`dalletra_lan_dev`", StringComparison.Ordinal))
-                        line = line.Replace("`dalletra_lan_dev`", "`" + stageSchema + "`",
-                            StringComparison.Ordinal);
+                        line = line.Replace("`dalletra_lan_dev`", "`" + stageSchema + "`");
                     else if (string.Equals(line.Trim(), "USE `dalletra_lan_dev`;",
                         StringComparison.OrdinalIgnoreCase))
                         line = "USE `" + stageSchema + "`;";
@@ -480,26 +479,21 @@ internal static class LanServerSafeRestoreStaging
         string ordersSql = ordersDdl
             .Replace(
                 "CREATE TABLE PendingOrders (",
-                $"CREATE TABLE {schema}.`PendingOrders` (",
-                StringComparison.Ordinal)
+                $"CREATE TABLE {schema}.`PendingOrders` (")
             .Replace(
                 "REFERENCES Sales(Id)",
-                $"REFERENCES {schema}.`Sales`(Id)",
-                StringComparison.Ordinal)
+                $"REFERENCES {schema}.`Sales`(Id)")
             .Replace(
                 "REFERENCES Users(Id)",
-                $"REFERENCES {schema}.`Users`(Id)",
-                StringComparison.Ordinal);
+                $"REFERENCES {schema}.`Users`(Id)");
 
         string itemsSql = itemsDdl
             .Replace(
                 "CREATE TABLE PendingOrderItems (",
-                $"CREATE TABLE {schema}.`PendingOrderItems` (",
-                StringComparison.Ordinal)
+                $"CREATE TABLE {schema}.`PendingOrderItems` (")
             .Replace(
                 "REFERENCES PendingOrders(Id)",
-                $"REFERENCES {schema}.`PendingOrders`(Id)",
-                StringComparison.Ordinal);
+                $"REFERENCES {schema}.`PendingOrders`(Id)");
 
         if (!ordersSql.Contains(
                 $"CREATE TABLE {schema}.`PendingOrders` (",
@@ -597,12 +591,10 @@ internal static class LanServerSafeRestoreStaging
         string sql = ddl
             .Replace(
                 "CREATE TABLE OtherIncome",
-                $"CREATE TABLE {schema}.`OtherIncome`",
-                StringComparison.Ordinal)
+                $"CREATE TABLE {schema}.`OtherIncome`")
             .Replace(
                 "REFERENCES Users(Id)",
-                $"REFERENCES {schema}.`Users`(Id)",
-                StringComparison.Ordinal);
+                $"REFERENCES {schema}.`Users`(Id)");
 
         // Both the table name and the Users reference must have been qualified, or the DDL would
         // resolve against the connection's default schema, which is the live one.
@@ -669,12 +661,10 @@ internal static class LanServerSafeRestoreStaging
         string sql = ddl
             .Replace(
                 "CREATE TABLE PendingJobs",
-                $"CREATE TABLE {schema}.`PendingJobs`",
-                StringComparison.Ordinal)
+                $"CREATE TABLE {schema}.`PendingJobs`")
             .Replace(
                 "REFERENCES Users(Id)",
-                $"REFERENCES {schema}.`Users`(Id)",
-                StringComparison.Ordinal);
+                $"REFERENCES {schema}.`Users`(Id)");
 
         if (!sql.Contains(
                 $"CREATE TABLE {schema}.`PendingJobs`",
