@@ -17,6 +17,21 @@ namespace DalleTra
             Application.SetCompatibleTextRenderingDefault(false);
             PdfSharp.Fonts.GlobalFontSettings.FallbackFontResolver = new ConsolasFallbackFontResolver();
 
+            // The elevated SERVER maintenance commands: the program starts itself again with one
+            // switch, second in the arguments after the program's own path.
+            string[] args = Environment.GetCommandLineArgs();
+            if (LanServerSchemaUpgradeExecutor.HandleIfRequested(args)) return;
+            if (args.Length == 2 && args[1] == LanServerMasterResetExecutor.MasterResetCommand)
+            {
+                LanServerMasterResetExecutor.RunMasterReset();
+                return;
+            }
+            if (args.Length == 2 && args[1] == LanServerMasterResetExecutor.SafeRestoreCommand)
+            {
+                LanServerMasterResetExecutor.RunSafeRestore();
+                return;
+            }
+
             // A computer with no application password has no database yet: it becomes the SERVER.
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable))
                 && string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable, EnvironmentVariableTarget.User)))

@@ -1434,7 +1434,7 @@ namespace DalleTra.Data
             _lockHeld = false;
         }
 
-        private static object Scalar(MySqlConnection connection, string sql)
+        internal static object Scalar(MySqlConnection connection, string sql)
         {
             using (MySqlCommand command = new MySqlCommand(sql, connection))
             {
@@ -1443,7 +1443,7 @@ namespace DalleTra.Data
             }
         }
 
-        private static bool SameWindowsPath(string first, string second)
+        internal static bool SameWindowsPath(string first, string second)
         {
             try
             {

@@ -142,7 +142,7 @@ internal static class MySqlDatabaseInitializer
         return applicationPassword;
     }
 
-    private static MySqlConnection OpenLocalAdministratorConnection(
+    internal static MySqlConnection OpenLocalAdministratorConnection(
         string administratorUser,
         string administratorPassword)
     {
