@@ -8,13 +8,29 @@ using System.Security.Principal;
 
 namespace DalleTra.Data;
 
-// Isolated elevated worker for adding the SalePayments table to the existing
-// DalleTraLAN database without deleting any existing data. This file
+// Isolated elevated worker for adding the tables of the later versions (SalePayments,
+// then the customer deposit, pending order, other income and pending job tables) to the
+// existing DalleTraLAN database without deleting any existing data. This file
 // contains no DELETE/DROP/TRUNCATE statements and not a single UPDATE statement.
 internal static class LanServerSchemaUpgradeExecutor
 {
     internal const string Command = "--gsq-lan-internal-schema-upgrade";
     internal const int SuccessExitCode = 74;
+
+    /// <summary>
+    /// The protected upgrades in order. Each starts from the exact table set the one before it
+    /// leaves, so the SERVER's table count says which of them it still needs.
+    /// </summary>
+    private static readonly (long Tables, string[] Adds, Func<MySqlConnection, string> Execute)[] Upgrades =
+    {
+        (20L, new[] { "SalePayments" }, LanServerMaintenanceWindow.ExecuteSalePaymentsSchemaUpgradeWithSafetyBackup),
+        (21L, new[] { "CustomerDeposits", "CustomerDepositTransactions" },
+            LanServerMaintenanceWindow.ExecuteCustomerDepositsSchemaUpgradeWithSafetyBackup),
+        (23L, new[] { "PendingOrders", "PendingOrderItems" },
+            LanServerMaintenanceWindow.ExecutePendingOrdersSchemaUpgradeWithSafetyBackup),
+        (25L, new[] { "OtherIncome" }, LanServerMaintenanceWindow.ExecuteOtherIncomeSchemaUpgradeWithSafetyBackup),
+        (26L, new[] { "PendingJobs" }, LanServerMaintenanceWindow.ExecutePendingJobsSchemaUpgradeWithSafetyBackup)
+    };
 
     /// <summary>
     /// Returns true whenever the switch was recognised, so the caller stops normal startup even
@@ -71,8 +87,16 @@ internal static class LanServerSchemaUpgradeExecutor
                     return true;
                 }
 
-                const string gate =
-                    "Upgrade THIS laptop's isolated DalleTraLAN test database by adding the SalePayments table?\n\n" +
+                long tables = Convert.ToInt64(LanServerMaintenanceWindow.Scalar(conn,
+                    "SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_TYPE = 'BASE TABLE'"));
+                var upgrades = Upgrades.SkipWhile(upgrade => upgrade.Tables != tables).ToArray();
+                if (upgrades.Length == 0)
+                    throw new InvalidOperationException(
+                        "This SERVER database has no upgrade to make (" + tables + " tables). No database changes were attempted.");
+                string[] added = upgrades.SelectMany(upgrade => upgrade.Adds).ToArray();
+                string adding = string.Join(", ", added) + (added.Length == 1 ? " table" : " tables");
+                string gate =
+                    "Upgrade THIS laptop's isolated DalleTraLAN test database by adding the " + adding + "?\n\n" +
                     "The app will make and verify a separate backup automatically before any table change. Existing tables will be checked for unchanged contents.\n\n" +
                     "Do not select Yes on the production computer.";
                 // Button2 makes No the default, so pressing Enter does not approve the change.
@@ -86,10 +110,10 @@ internal static class LanServerSchemaUpgradeExecutor
                     return true;
                 }
 
-                string backup = LanServerMaintenanceWindow
-                    .ExecuteSalePaymentsSchemaUpgradeWithSafetyBackup(conn);
+                // Each upgrade makes its own verified backup and reopens the SERVER before the next.
+                string backup = string.Join("\n", upgrades.Select(upgrade => upgrade.Execute(conn)));
                 MessageBox.Show(
-                    "SalePayments was created and verified successfully.\n\nThe original 20 tables passed the unchanged-data check.\n\nThe upgrade backup was saved at:\n" +
+                    "The " + adding + (added.Length == 1 ? " was" : " were") + " created and verified successfully.\n\nThe original " + tables + " tables passed the unchanged-data check.\n\nThe upgrade backup" + (upgrades.Length == 1 ? " was" : "s were") + " saved at:\n" +
                     backup + "\n\nClose this message to continue opening checkout.",
                     "DalleTraLAN - Test Upgrade Complete",
                     WinFormsButtons.OK, WinFormsIcons.Information);
