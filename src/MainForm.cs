@@ -42,7 +42,11 @@ namespace DalleTra
                 new("Expenses", () => new ExpensesView(),
                     view => ((ExpensesView)view).RefreshExpensesGlobal()),
                 new("Other Income", () => new OtherIncomeView(),
-                    view => ((OtherIncomeView)view).RefreshFromDatabaseAsync())
+                    view => ((OtherIncomeView)view).RefreshFromDatabaseAsync()),
+                new("Products", () => new ProductsView(),
+                    view => ((ProductsView)view).RefreshProductsGlobalAsync()),
+                new("Inventory", () => new InventoryView(),
+                    view => ((InventoryView)view).RefreshInventoryGlobalAsync())
             };
 
             Text = "DalleTra — " + UserSession.CurrentFullName + " (" + UserSession.CurrentRole + ")";

@@ -99,7 +99,9 @@ public sealed class StartTests
             ["Sales History"] = typeof(SalesHistoryView),
             ["Reports"] = typeof(ReportsView),
             ["Expenses"] = typeof(ExpensesView),
-            ["Other Income"] = typeof(OtherIncomeView)
+            ["Other Income"] = typeof(OtherIncomeView),
+            ["Products"] = typeof(ProductsView),
+            ["Inventory"] = typeof(InventoryView)
         };
         foreach (var page in expected)
         {
