@@ -917,7 +917,7 @@ namespace DalleTra
             using (
                 AdminRecoveryCodeForm recoveryForm
                     = new AdminRecoveryCodeForm(
-                        changeOnly: false
+                        initialSetupMode: false
                     )
             )
             {

@@ -63,6 +63,15 @@ public static partial class DatabaseHelper
         return (address.ToString(), port, isLoopback);
     }
 
+    /// <summary>
+    /// True on the LAN SERVER: the configured database host is this computer and its
+    /// provisioning is complete.
+    /// </summary>
+    internal static bool IsLanServer => GetLanServerSettings().IsLoopback
+        && File.Exists(Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+            "DalleTraLAN_DEV_MYSQL", "provisioning.complete"));
+
     private static string DevConnectionString
     {
         get
@@ -688,12 +697,9 @@ public static partial class DatabaseHelper
                 resetMessage = "Only a signed-in administrator can perform Master Reset.";
                 return false;
             }
-            string lanMarker = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "DalleTraLAN_DEV_MYSQL", "provisioning.complete");
             // Reset is allowed only on the host with provisioning complete, because the safety
             // backup can only be written there.
-            if (!GetLanServerSettings().IsLoopback || !File.Exists(lanMarker))
+            if (!IsLanServer)
             {
                 resetMessage = "Master Reset must run on the configured LAN SERVER.";
                 return false;
