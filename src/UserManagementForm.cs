@@ -34,7 +34,7 @@ namespace DalleTra
             FormBorderStyle = FormBorderStyle.FixedSingle;
             MaximizeBox = false;
             MinimizeBox = true;
-            ClientSize = new Size(1060, 760);
+            ClientSize = new Size(1060, 790);
             BackColor = Color.FromArgb(244, 247, 250);
             Font = new Font("Segoe UI", 9F);
 
@@ -49,7 +49,7 @@ namespace DalleTra
             });
 
             dgvUsers = CreateListGrid();
-            dgvUsers.SetBounds(30, 70, 620, 610);
+            dgvUsers.SetBounds(30, 70, 620, 640);
             dgvUsers.SelectionChanged += (_, _) => ShowSelectedUser();
             Controls.Add(dgvUsers);
 
@@ -57,7 +57,7 @@ namespace DalleTra
             {
                 BackColor = Color.White,
                 Location = new Point(670, 70),
-                Size = new Size(360, 610)
+                Size = new Size(360, 640)
             };
             int y = 10;
             AddCaption(card, "NEW USER", true, ref y);
@@ -94,7 +94,7 @@ namespace DalleTra
             {
                 ForeColor = Color.FromArgb(95, 105, 115),
                 TextAlign = ContentAlignment.MiddleLeft,
-                Location = new Point(30, 695),
+                Location = new Point(30, 725),
                 Size = new Size(820, 45)
             };
             Controls.Add(lblStatus);
@@ -107,7 +107,7 @@ namespace DalleTra
                 ForeColor = Color.White,
                 Font = new Font("Segoe UI", 9.5F, FontStyle.Bold),
                 Cursor = Cursors.Hand,
-                Location = new Point(880, 697),
+                Location = new Point(880, 727),
                 Size = new Size(150, 42),
                 DialogResult = DialogResult.Cancel
             };
