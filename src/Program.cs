@@ -96,8 +96,7 @@ namespace DalleTra
 
         /// <summary>
         /// Initial setup: the first administrator, then the recovery code, which initial setup
-        /// cannot finish without. The new administrator is signed in for the recovery code's
-        /// audit entry and signed out again before the login window.
+        /// cannot finish without.
         /// </summary>
         private static bool CreateFirstAdministrator()
         {
@@ -109,15 +108,8 @@ namespace DalleTra
                 "Create Administrator",
                 values => CreateAdministrator(values[0], values[1], values[2], values[3]));
             if (adminSetup.ShowDialog() != DialogResult.OK) return false;
-            try
-            {
-                using var recoveryCode = new AdminRecoveryCodeForm(initialSetupMode: true);
-                return recoveryCode.ShowDialog() == DialogResult.OK;
-            }
-            finally
-            {
-                UserSession.Clear();
-            }
+            using var recoveryCode = new AdminRecoveryCodeForm(initialSetupMode: true);
+            return recoveryCode.ShowDialog() == DialogResult.OK;
         }
 
         internal static void CreateAdministrator(string username, string fullName, string password, string confirmPassword)
@@ -127,12 +119,6 @@ namespace DalleTra
                 throw new ArgumentException("The passwords do not match.");
             }
             DatabaseHelper.CreateUser(username, fullName, password, "Admin");
-            DatabaseHelper.ValidateLogin(username, password, out int userId, out string loggedUsername,
-                out string loggedFullName, out string role);
-            UserSession.CurrentUserId = userId;
-            UserSession.CurrentUsername = loggedUsername;
-            UserSession.CurrentFullName = loggedFullName;
-            UserSession.CurrentRole = role;
         }
     }
 }

@@ -27,7 +27,6 @@ public sealed class DatabaseFixture
         File.Delete(Path.Combine(LanRoot, "provisioning.complete"));
         DalleTra.Program.ProvisionServer("root", MySqlAdministratorPassword);
         DalleTra.Program.CreateAdministrator(AdminUsername, "Mary Wanjiku", AdminPassword, AdminPassword);
-        UserSession.Clear();
     }
 
     public static void RunAsMySqlAdministrator(string sql)
