@@ -5,6 +5,14 @@ using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Digests;
+using Org.BouncyCastle.Crypto.Encodings;
+using Org.BouncyCastle.Crypto.Engines;
+using Org.BouncyCastle.Crypto.Generators;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace DalleTra;
 
@@ -52,7 +60,7 @@ internal static class LanClientPairing
                     TcpClient incoming;
                     try
                     {
-                        incoming = await _listener.AcceptTcpClientAsync(_cancel.Token);
+                        incoming = await _listener.AcceptTcpClientAsync().WaitAsync(_cancel.Token);
                     }
                     catch (OperationCanceledException)
                     {
@@ -145,11 +153,12 @@ internal static class LanClientPairing
                 }
 
                 var publicKey = Convert.FromBase64String(request.PublicKey);
-                using var rsa = RSA.Create();
-                rsa.ImportSubjectPublicKeyInfo(publicKey, out var bytesRead);
-                // Trailing bytes after the key structure are rejected so the fingerprint covers
-                // exactly the imported key, and only 2048-4096-bit keys are accepted.
-                if (bytesRead != publicKey.Length || rsa.KeySize < 2048 || rsa.KeySize > 4096)
+                var rsa = (RsaKeyParameters)PublicKeyFactory.CreateKey(publicKey);
+                // Only the key's own DER encoding is accepted (no trailing bytes, no other encoding)
+                // so the fingerprint covers exactly the imported key, and only 2048-4096-bit keys
+                // are accepted.
+                if (!SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(rsa).GetDerEncoded().SequenceEqual(publicKey)
+                    || rsa.Modulus.BitLength < 2048 || rsa.Modulus.BitLength > 4096)
                 {
                     throw new InvalidDataException("Unacceptable CLIENT pairing key.");
                 }
@@ -220,7 +229,7 @@ internal static class LanClientPairing
                 byte[] encrypted;
                 try
                 {
-                    encrypted = rsa.Encrypt(plaintext, RSAEncryptionPadding.OaepSHA256);
+                    encrypted = OaepSha256(true, rsa, plaintext);
                 }
                 finally
                 {
@@ -253,11 +262,12 @@ internal static class LanClientPairing
     /// </summary>
     public static async Task<string> RequestClientCredentialAsync(string host, Action<string> showCode)
     {
-        var key = RSA.Create(3072);
+        var keyGenerator = new RsaKeyPairGenerator();
+        keyGenerator.Init(new KeyGenerationParameters(new SecureRandom(), 3072));
+        var key = keyGenerator.GenerateKeyPair();
         byte[] publicKey;
-        using (key)
         {
-            publicKey = key.ExportSubjectPublicKeyInfo();
+            publicKey = SubjectPublicKeyInfoFactory.CreateSubjectPublicKeyInfo(key.Public).GetDerEncoded();
             showCode(MakeFingerprint(publicKey));
             using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(120));
             var token = timeout.Token;
@@ -292,7 +302,7 @@ internal static class LanClientPairing
                 var encrypted = Convert.FromBase64String(response.Ciphertext);
                 // Only the holder of this private key can decrypt, so an observer on the network
                 // learns nothing from the ciphertext.
-                var plaintext = key.Decrypt(encrypted, RSAEncryptionPadding.OaepSHA256);
+                var plaintext = OaepSha256(false, key.Private, encrypted);
                 try
                 {
                     // Accepts 12 to 256 bytes only; anything else is treated as a bad reply.
@@ -319,6 +329,17 @@ internal static class LanClientPairing
                 throw new IOException("Could not contact the SERVER pairing service at " + host + ":37743. Confirm SERVER is logged into its dashboard and both computers use the same private network.");
             }
         }
+    }
+
+    /// <summary>
+    /// RSA-OAEP with SHA-256 for the hash and MGF1, as RSAEncryptionPadding.OaepSHA256, which the
+    /// RSACryptoServiceProvider of .NET Framework and Mono refuses.
+    /// </summary>
+    private static byte[] OaepSha256(bool forEncryption, ICipherParameters key, byte[] data)
+    {
+        var oaep = new OaepEncoding(new RsaEngine(), new Sha256Digest());
+        oaep.Init(forEncryption, key);
+        return oaep.ProcessBlock(data, 0, data.Length);
     }
 
     /// <summary>

@@ -25,6 +25,7 @@ namespace DalleTra
         private Control? _current;
         private int _currentIndex = -1;
         private bool _navigating;
+        private IDisposable? _pairing;
 
         /// <summary>True when the session ended with Logout rather than by closing the window.</summary>
         public bool LoggedOut { get; private set; }
@@ -102,6 +103,11 @@ namespace DalleTra
             Controls.Add(sidebar);
 
             Load += (_, _) => _navigation.SelectedIndex = 0;
+            // A SERVER's window hands the application password to CLIENTs its user approves.
+            if (DatabaseHelper.IsLanServer)
+            {
+                Load += (_, _) => _pairing = LanClientPairing.StartServer(this, () => Program.ApplicationPassword);
+            }
         }
 
         private static Task Run(Action refresh)
@@ -220,6 +226,17 @@ namespace DalleTra
             UserSession.Clear();
             LoggedOut = true;
             Close();
+        }
+
+        /// <summary>Logout and closing dispose the window, and with it the pairing listener.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _pairing?.Dispose();
+                _pairing = null;
+            }
+            base.Dispose(disposing);
         }
 
         protected override void OnFormClosing(FormClosingEventArgs e)

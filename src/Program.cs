@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using DalleTra.Data;
 using DalleTra.Printing;
@@ -9,6 +11,19 @@ namespace DalleTra
     internal static class Program
     {
         internal const string PasswordVariable = "GICHOSQUARE_LAN_MYSQL_PASSWORD";
+        internal const string HostVariable = "GICHOSQUARE_LAN_MYSQL_HOST";
+
+        /// <summary>The application account's password, read where DatabaseHelper reads it.</summary>
+        internal static string? ApplicationPassword
+        {
+            get
+            {
+                string? password = Environment.GetEnvironmentVariable(PasswordVariable);
+                return string.IsNullOrEmpty(password)
+                    ? Environment.GetEnvironmentVariable(PasswordVariable, EnvironmentVariableTarget.User)
+                    : password;
+            }
+        }
 
         [STAThread]
         private static void Main()
@@ -17,9 +32,9 @@ namespace DalleTra
             Application.SetCompatibleTextRenderingDefault(false);
             PdfSharp.Fonts.GlobalFontSettings.FallbackFontResolver = new ConsolasFallbackFontResolver();
 
-            // A computer with no application password has no database yet: it becomes the SERVER.
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable))
-                && string.IsNullOrEmpty(Environment.GetEnvironmentVariable(PasswordVariable, EnvironmentVariableTarget.User)))
+            // A computer with no application password has no database yet: it becomes the SERVER,
+            // or a CLIENT of a SERVER that hands it the password.
+            if (string.IsNullOrEmpty(ApplicationPassword))
             {
                 using var serverSetup = new SetupForm(
                     "Set Up the SERVER",
@@ -28,6 +43,17 @@ namespace DalleTra
                     new[] { false, true },
                     "Set Up SERVER",
                     values => ProvisionServer(values[0], values[1]));
+                serverSetup.AddButton("Join a SERVER as a CLIENT", Color.SteelBlue, 45, 325, 360).Click += (_, _) =>
+                {
+                    using var clientSetup = new SetupForm(
+                        "Join the SERVER",
+                        "Enter the SERVER computer's IPv4 address on this network, such as 192.168.1.10. A pairing code is shown here and on the SERVER; approve it on the SERVER when both codes match.",
+                        new[] { "SERVER Address" },
+                        new[] { false },
+                        "Request Access",
+                        values => JoinServer(values[0].Trim()));
+                    if (clientSetup.ShowDialog(serverSetup) == DialogResult.OK) serverSetup.DialogResult = DialogResult.OK;
+                };
                 if (serverSetup.ShowDialog() != DialogResult.OK) return;
             }
 
@@ -77,6 +103,48 @@ namespace DalleTra
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DalleTraLAN_DEV_MYSQL");
             Directory.CreateDirectory(lanRoot);
             File.WriteAllText(Path.Combine(lanRoot, "provisioning.complete"), DateTime.UtcNow.ToString("o"));
+        }
+
+        /// <summary>
+        /// Pairs this computer as a CLIENT of the SERVER at host: the pairing code stays on screen
+        /// until the person at the SERVER decides. Only an approval keeps the host and the
+        /// application password where DatabaseHelper reads them; a decline or timeout throws and
+        /// keeps nothing.
+        /// </summary>
+        internal static void JoinServer(string host)
+        {
+            using var pairing = new Form
+            {
+                Text = "DalleTra - Pairing",
+                FormBorderStyle = FormBorderStyle.FixedDialog,
+                ControlBox = false,
+                StartPosition = FormStartPosition.CenterScreen,
+                ClientSize = new Size(440, 180),
+                BackColor = Color.White
+            };
+            var code = new Label
+            {
+                Dock = DockStyle.Fill,
+                TextAlign = ContentAlignment.MiddleCenter,
+                Font = new Font("Segoe UI", 12F),
+                Text = "Preparing the pairing code..."
+            };
+            pairing.Controls.Add(code);
+            Task<string>? request = null;
+            pairing.Shown += (_, _) =>
+            {
+                request = Task.Run(() => LanClientPairing.RequestClientCredentialAsync(host, shown =>
+                    pairing.BeginInvoke(new Action(() => code.Text = "PAIRING CODE: " + shown
+                        + "\n\nCheck that the SERVER shows this same code and approve it there."))));
+                request.ContinueWith(_ => pairing.BeginInvoke(new Action(pairing.Close)));
+            };
+            pairing.ShowDialog();
+            string password = request!.GetAwaiter().GetResult();
+            foreach (var target in new[] { EnvironmentVariableTarget.Process, EnvironmentVariableTarget.User })
+            {
+                Environment.SetEnvironmentVariable(HostVariable, host, target);
+                Environment.SetEnvironmentVariable(PasswordVariable, password, target);
+            }
         }
 
         /// <summary>

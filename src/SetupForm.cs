@@ -85,7 +85,8 @@ namespace DalleTra
         }
 
         /// <summary>
-        /// Adds a flat button to the card below the fields; the caller wires its Click.
+        /// Adds a flat button to the card below the fields; the caller wires its Click. The card
+        /// and the window grow to hold a button below the others.
         /// </summary>
         public Button AddButton(string text, Color color, int x, int y, int width)
         {
@@ -102,6 +103,11 @@ namespace DalleTra
             };
             button.FlatAppearance.BorderSize = 0;
             _card.Controls.Add(button);
+            if (y + 60 > _card.Height)
+            {
+                _card.Height = y + 60;
+                ClientSize = new Size(ClientSize.Width, y + 120);
+            }
             return button;
         }
 

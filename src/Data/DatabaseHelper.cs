@@ -95,6 +95,14 @@ public static partial class DatabaseHelper
         }
     }
 
+    /// <summary>
+    /// True on the configured LAN SERVER: the database host is this computer and provisioning
+    /// completed here.
+    /// </summary>
+    public static bool IsLanServer => GetLanServerSettings().IsLoopback && File.Exists(Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        "DalleTraLAN_DEV_MYSQL", "provisioning.complete"));
+
     public static string CurrentDatabasePath => "LAN MySQL database: " + DevSchema;
 
     public static MySqlConnection GetConnection()
@@ -688,12 +696,9 @@ public static partial class DatabaseHelper
                 resetMessage = "Only a signed-in administrator can perform Master Reset.";
                 return false;
             }
-            string lanMarker = Path.Combine(
-                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                "DalleTraLAN_DEV_MYSQL", "provisioning.complete");
             // Reset is allowed only on the host with provisioning complete, because the safety
             // backup can only be written there.
-            if (!GetLanServerSettings().IsLoopback || !File.Exists(lanMarker))
+            if (!IsLanServer)
             {
                 resetMessage = "Master Reset must run on the configured LAN SERVER.";
                 return false;
