@@ -47,7 +47,7 @@ namespace DalleTra
                 {
                     using var clientSetup = new SetupForm(
                         "Join the SERVER",
-                        "Enter the SERVER computer's IPv4 address on this network, such as 192.168.1.10. A pairing code is shown here and on the SERVER; approve it on the SERVER when both codes match.",
+                        "Enter the SERVER computer's IPv4 address, such as 192.168.1.10, then approve the pairing code on the SERVER when it matches the code shown here.",
                         new[] { "SERVER Address" },
                         new[] { false },
                         "Request Access",
