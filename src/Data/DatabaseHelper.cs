@@ -63,15 +63,6 @@ public static partial class DatabaseHelper
         return (address.ToString(), port, isLoopback);
     }
 
-    /// <summary>
-    /// True on the LAN SERVER: the configured database host is this computer and its
-    /// provisioning is complete.
-    /// </summary>
-    internal static bool IsLanServer => GetLanServerSettings().IsLoopback
-        && File.Exists(Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-            "DalleTraLAN_DEV_MYSQL", "provisioning.complete"));
-
     private static string DevConnectionString
     {
         get
@@ -103,6 +94,14 @@ public static partial class DatabaseHelper
             }.ConnectionString;
         }
     }
+
+    /// <summary>
+    /// True on the configured LAN SERVER: the database host is this computer and provisioning
+    /// completed here.
+    /// </summary>
+    public static bool IsLanServer => GetLanServerSettings().IsLoopback && File.Exists(Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+        "DalleTraLAN_DEV_MYSQL", "provisioning.complete"));
 
     public static string CurrentDatabasePath => "LAN MySQL database: " + DevSchema;
 
