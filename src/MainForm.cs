@@ -42,7 +42,12 @@ namespace DalleTra
                 new("Expenses", () => new ExpensesView(),
                     view => ((ExpensesView)view).RefreshExpensesGlobal()),
                 new("Other Income", () => new OtherIncomeView(),
-                    view => ((OtherIncomeView)view).RefreshFromDatabaseAsync())
+                    view => ((OtherIncomeView)view).RefreshFromDatabaseAsync()),
+                new("Credit Accounts", () => new CreditAccountsView(),
+                    view => ((CreditAccountsView)view).RefreshCreditAccountsGlobal()),
+                // Deposit transactions stay disabled until the deposit upgrade is on the SERVER.
+                new("Customer Deposits", () => new CustomerDepositsView(!CustomerDepositLedger.TablesInstalled()),
+                    view => ((CustomerDepositsView)view).RefreshDepositsGlobal())
             };
 
             Text = "DalleTra — " + UserSession.CurrentFullName + " (" + UserSession.CurrentRole + ")";

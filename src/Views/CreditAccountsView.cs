@@ -91,9 +91,14 @@ namespace DalleTra.Views
             // This gap is measured once from the designer layout and kept, so the clear button
             // stays attached to the text box however it is resized.
             int clearSearchGap = btnClearCreditCustomerSearch.Left - txtSearchCreditCustomer.Right;
+            // Mono's Windows Forms has no DeviceDpi; before the control is shown that is the
+            // screen's DPI.
+            int deviceDpi;
+            using (Graphics screen = Graphics.FromHwnd(IntPtr.Zero))
+                deviceDpi = (int)Math.Round(screen.DpiX);
             // Spacing is 8 px at 96 DPI and scales with DPI; for example, it is 12 px at 144 DPI
             // and never less than 8.
-            int spacing = Math.Max(8, (int)Math.Round(8 * DeviceDpi / 96.0));
+            int spacing = Math.Max(8, (int)Math.Round(8 * deviceDpi / 96.0));
             // The button is widened to fit its text plus 24 px padding, so a larger font or DPI
             // does not clip the label.
             btnDeleteMergeCustomer.Width = Math.Max(btnDeleteMergeCustomer.Width, TextRenderer.MeasureText(btnDeleteMergeCustomer.Text, btnDeleteMergeCustomer.Font).Width + 24);
@@ -116,7 +121,7 @@ namespace DalleTra.Views
                     int deleteLeft = toolbarRight - spacing - btnDeleteMergeCustomer.Width;
                     // Minimum search width is 190 px at 96 DPI, scaled by DPI, with a floor of
                     // 140.
-                    int minimumSearchWidth = Math.Max(140, (int)Math.Round(190 * DeviceDpi / 96.0));
+                    int minimumSearchWidth = Math.Max(140, (int)Math.Round(190 * deviceDpi / 96.0));
 
                     // Wide layout: the delete button sits on the search row, right-aligned to the
                     // grid. Otherwise it drops to its own row below the search box.
@@ -282,7 +287,7 @@ namespace DalleTra.Views
 
                 try
                 {
-                    int rowSpacing = Math.Max(8, (int)Math.Round(10 * DeviceDpi / 96.0));
+                    int rowSpacing = Math.Max(8, (int)Math.Round(10 * deviceDpi / 96.0));
                     int availableRight = dgvCreditSales.Right - 4;
                     int x = lblCreditSalesTitle.Right + rowSpacing;
                     int y = originalButtonsTop;

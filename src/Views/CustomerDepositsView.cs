@@ -183,7 +183,7 @@ public sealed class CustomerDepositsView : UserControl
         button.FlatAppearance.MouseDownBackColor = ControlPaint.Dark(backgroundColor, 0.15F);
     }
 
-    static void ConfigureGrid(DataGridView grid)
+    internal static void ConfigureGrid(DataGridView grid)
     {
         grid.Dock = DockStyle.Fill;
         grid.ReadOnly = true;
