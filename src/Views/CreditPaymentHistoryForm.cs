@@ -162,7 +162,7 @@ namespace DalleTra.Views
                 MaximizeBox = false,
                 MinimizeBox = false,
                 ShowInTaskbar = false,
-                ClientSize = new Size(460, 215),
+                ClientSize = new Size(460, 218),
                 Font = Font
             };
             reasonForm.Controls.Add(new Label
@@ -170,12 +170,12 @@ namespace DalleTra.Views
                 Text = $"Cancel the repayment of {Convert.ToDecimal(payment["Amount"]):N2} made on {payment["PaymentDate"]}?\n" +
                        "The amount goes back onto the outstanding balance. Reason (required):",
                 Location = new Point(15, 12),
-                Size = new Size(430, 48)
+                Size = new Size(430, 66)
             });
             TextBox reason = new TextBox
             {
-                Location = new Point(15, 65),
-                Size = new Size(430, 80),
+                Location = new Point(15, 82),
+                Size = new Size(430, 70),
                 Multiline = true,
                 MaxLength = 500,
                 ScrollBars = ScrollBars.Vertical
@@ -183,14 +183,14 @@ namespace DalleTra.Views
             Button confirm = new Button
             {
                 Text = "Cancel Payment",
-                Location = new Point(205, 160),
+                Location = new Point(205, 165),
                 Size = new Size(140, 36),
                 DialogResult = DialogResult.OK
             };
             Button back = new Button
             {
                 Text = "Back",
-                Location = new Point(355, 160),
+                Location = new Point(355, 165),
                 Size = new Size(90, 36),
                 DialogResult = DialogResult.Cancel
             };
