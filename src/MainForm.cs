@@ -47,7 +47,12 @@ namespace DalleTra
                 new("Products", () => new ProductsView(),
                     view => ((ProductsView)view).RefreshProductsGlobalAsync()),
                 new("Inventory", () => new InventoryView(),
-                    view => ((InventoryView)view).RefreshInventoryGlobalAsync())
+                    view => ((InventoryView)view).RefreshInventoryGlobalAsync()),
+                new("Credit Accounts", () => new CreditAccountsView(),
+                    view => ((CreditAccountsView)view).RefreshCreditAccountsGlobal()),
+                // Deposit transactions stay disabled until the deposit upgrade is on the SERVER.
+                new("Customer Deposits", () => new CustomerDepositsView(!CustomerDepositLedger.TablesInstalled()),
+                    view => ((CustomerDepositsView)view).RefreshDepositsGlobal())
             };
 
             Text = "DalleTra — " + UserSession.CurrentFullName + " (" + UserSession.CurrentRole + ")";
