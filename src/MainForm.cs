@@ -36,6 +36,9 @@ namespace DalleTra
             {
                 new("Dashboard", CreateDashboard,
                     view => Run(((DashboardView)view).RefreshDashboardGlobal)),
+                // A completed sale refreshes the dashboard the window keeps.
+                new("Sales", () => new SalesView(() => (_views.GetValueOrDefault("Dashboard") as DashboardView)?.RefreshDashboardGlobal()),
+                    view => Run(((SalesView)view).RefreshSalesGlobal)),
                 new("Sales History", () => new SalesHistoryView(),
                     view => ((SalesHistoryView)view).RefreshSalesHistoryGlobalAsync()),
                 new("Reports", () => new ReportsView(),

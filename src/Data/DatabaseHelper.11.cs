@@ -734,7 +734,7 @@ ORDER BY LineNumber";
             return decimal.Round(value, 2, MidpointRounding.AwayFromZero);
         }
 
-        private static decimal Total(decimal subtotal, string type, decimal discount)
+        internal static decimal Total(decimal subtotal, string type, decimal discount)
         {
             // An Amount discount is capped at the subtotal, so the total never goes below zero.
             // Example: a subtotal of 50.00 with Amount 60 gives 0.00. With Percent 12.5 on 19.99,

@@ -96,6 +96,7 @@ public sealed class StartTests
         var expected = new Dictionary<string, Type>
         {
             ["Dashboard"] = typeof(DashboardView),
+            ["Sales"] = typeof(SalesView),
             ["Sales History"] = typeof(SalesHistoryView),
             ["Reports"] = typeof(ReportsView),
             ["Expenses"] = typeof(ExpensesView),
