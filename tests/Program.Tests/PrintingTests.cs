@@ -41,7 +41,9 @@ public sealed class PrintingTests
         }
 
         // The report window's Print opens the print preview; its print button prints the previewed
-        // document on Windows (Mono's button does nothing, so the test makes that call).
+        // document on Windows (Mono's button does nothing, so the test makes that call). Windows'
+        // preview gives the document its print controller back; Mono's leaves its preview
+        // controller on it once the preview is drawn, so the test puts the standard one back.
         DateTime today = DateTime.Today;
         var report = new DataTable();
         report.Columns.Add("Sale Number");
@@ -54,7 +56,7 @@ public sealed class PrintingTests
             var preview = Application.OpenForms.OfType<PrintPreviewDialog>().FirstOrDefault();
             if (preview == null) return;
             timer.Stop();
-            try { preview.Document.Print(); }
+            try { preview.Document.PrintController = new StandardPrintController(); preview.Document.Print(); }
             catch (Exception exception) { failure = exception; }
             preview.Close();
         };

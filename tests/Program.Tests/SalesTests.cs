@@ -72,12 +72,6 @@ public sealed class SalesTests : IDisposable
         };
         timer.Start();
         Find<Button>(view, "Complete Sale").PerformClick();
-        int cartLines = All(view).OfType<DataGridView>().ElementAt(1).Rows.Count;
-        var recent = All(main).OfType<DataGridView>().Single(grid => grid.Name == "dgvRecentSales")
-            .Rows.Cast<DataGridViewRow>().Select(row => row.Cells["SaleNumber"].Value).ToList();
-        // Closed, not only disposed: under Mono a disposed owner of a closed modal dialog keeps
-        // later print previews from printing.
-        main.Close();
 
         int saleId = Convert.ToInt32(DatabaseFixture.Scalar("SELECT MAX(SaleId) FROM StockMovements WHERE InventoryItemId = " + itemId));
         string number = Convert.ToString(SaleColumn(saleId, "SaleNumber"))!;
@@ -85,8 +79,9 @@ public sealed class SalesTests : IDisposable
         Assert.Equal(10m, Convert.ToDecimal(SaleColumn(saleId, "ChangeAmount")));
         Assert.Equal(7m, Stock(itemId));
         Assert.Contains(number, receipt);
-        Assert.Equal(0, cartLines);
-        Assert.Contains(number, recent);
+        Assert.Equal(0, All(view).OfType<DataGridView>().ElementAt(1).Rows.Count);
+        var recent = All(main).OfType<DataGridView>().Single(grid => grid.Name == "dgvRecentSales");
+        Assert.Contains(recent.Rows.Cast<DataGridViewRow>(), row => Equals(row.Cells["SaleNumber"].Value, number));
     }
 
     [Fact]
