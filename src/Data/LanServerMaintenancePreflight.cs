@@ -25,9 +25,7 @@ internal static class LanServerMaintenancePreflight
     internal static MySqlConnection OpenVerifiedAdministratorForMaintenance(out string maintenancePassword)
     {
         MySqlConnection connection = OpenVerifiedAdministrator();
-        maintenancePassword = Environment.GetEnvironmentVariable(Program.PasswordVariable) ?? "";
-        if (maintenancePassword.Length == 0)
-            maintenancePassword = Environment.GetEnvironmentVariable(Program.PasswordVariable, EnvironmentVariableTarget.User) ?? "";
+        maintenancePassword = Program.ApplicationPassword ?? "";
         if (maintenancePassword.Length == 0)
         {
             connection.Dispose();
