@@ -93,17 +93,14 @@ namespace DalleTra
             refresh.Click += async (_, _) => await RefreshCurrentAsync();
             var logout = CreateCommandButton("Logout", Color.Firebrick);
             logout.Click += (_, _) => Logout();
-            if (UserSession.IsAdmin)
+            var adminTools = CreateCommandButton("Administrative Tools", Color.FromArgb(30, 105, 170));
+            adminTools.Click += (_, _) =>
             {
-                var adminTools = CreateCommandButton("Administrative Tools", Color.FromArgb(30, 105, 170));
-                adminTools.Click += (_, _) =>
-                {
-                    using var tools = new AdministrativeToolsForm();
-                    tools.ShowDialog(this);
-                };
-                commands.Controls.Add(adminTools);
-                commands.Height += 46;
-            }
+                using var tools = new AdministrativeToolsForm();
+                tools.ShowDialog(this);
+            };
+            commands.Controls.Add(adminTools);
+            commands.Height += 46;
             commands.Controls.Add(refresh);
             commands.Controls.Add(logout);
 

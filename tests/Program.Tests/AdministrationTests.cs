@@ -49,20 +49,48 @@ public sealed class AdministrationTests
     }
 
     [Fact]
-    public void AnAddedUserSignsInWithoutTheAdministrativeTools()
+    public void AUserChangesTheirOwnPasswordFromTheAdministrativeTools()
     {
         var (form, username, _) = AddUserAsAdmin("till-123");
         form.Dispose();
-        using (var adminWindow = new MainForm())
-        {
-            Assert.Contains(All(adminWindow), control => control.Text == "Administrative Tools");
-        }
         DatabaseFixture.SignIn(username, "till-123");
-        Assert.Equal("User", UserSession.CurrentRole);
-        using (var userWindow = new MainForm())
+        using var userWindow = new MainForm();
+        userWindow.Show();
+        bool? manageUsersEnabled = null;
+        var messages = new List<string>();
+        // Administrative Tools -> Change My Password -> type -> Change Password -> OK -> close.
+        using (EveryOpenWindow(window =>
         {
-            Assert.DoesNotContain(All(userWindow), control => control.Text == "Administrative Tools");
+            if (MessageBoxText(window) is string message)
+            {
+                messages.Add(message);
+                Find<Button>(window, "OK").PerformClick();
+            }
+            else if (window is ChangePasswordForm change && All(change).OfType<TextBox>().All(box => box.Text == ""))
+            {
+                var boxes = All(change).OfType<TextBox>().ToArray();
+                boxes[0].Text = "till-123";
+                boxes[1].Text = boxes[2].Text = "till-456";
+                change.BeginInvoke(new Action(Find<Button>(change, "Change Password").PerformClick));
+            }
+            else if (window is AdministrativeToolsForm tools && manageUsersEnabled == null)
+            {
+                manageUsersEnabled = Find<Button>(tools, "Manage Users  —  Admin Only").Enabled;
+                tools.BeginInvoke(new Action(Find<Button>(tools, "Change My Password").PerformClick));
+            }
+            else if (window is AdministrativeToolsForm done && messages.Count > 0 &&
+                !Application.OpenForms.OfType<ChangePasswordForm>().Any())
+            {
+                done.Close();
+            }
+        }))
+        {
+            Find<Button>(userWindow, "Administrative Tools").PerformClick();
         }
+        Assert.False(manageUsersEnabled);
+        Assert.Equal(new[] { "Your password was changed successfully." }, messages);
+        Assert.False(DatabaseHelper.ValidateLogin(username, "till-123", out _, out _, out _, out _));
+        DatabaseFixture.SignIn(username, "till-456");
         UserSession.Clear();
     }
 
@@ -142,20 +170,21 @@ public sealed class AdministrationTests
     }
 
     [Fact]
-    public void OnlyTheProvisionedLoopbackHostIsTheServer()
+    public void MaintenanceIsOfferedOnlyOnTheLicensedServer()
     {
         DatabaseFixture.SignInAdmin();
-        Assert.True(LanLicenseManager.IsServer);
+        Assert.True(DatabaseHelper.IsLanServer);
+        Assert.False(LanLicenseManager.IsServer);
         using (var tools = new AdministrativeToolsForm())
         {
-            Assert.True(Find<Button>(tools, "Restore Database").Enabled);
-            Assert.True(Find<Button>(tools, "Master Reset Database").Enabled);
+            Assert.False(Find<Button>(tools, "Restore Database — SERVER Only").Enabled);
+            Assert.False(Find<Button>(tools, "Master Reset Database — SERVER Only").Enabled);
         }
         string? host = Environment.GetEnvironmentVariable(HostVariable);
         try
         {
             Environment.SetEnvironmentVariable(HostVariable, "192.168.1.10");
-            Assert.False(LanLicenseManager.IsServer);
+            Assert.False(DatabaseHelper.IsLanServer);
             Assert.False(DatabaseHelper.MasterResetBusinessData(out string message));
             Assert.Equal("Master Reset must run on the configured LAN SERVER.", message);
         }

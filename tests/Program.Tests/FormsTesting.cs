@@ -1,3 +1,5 @@
+using System.Reflection;
+
 namespace Program.Tests;
 
 /// <summary>Finds controls inside a form the way a user sees them: by type and text.</summary>
@@ -14,4 +16,25 @@ public static class FormsTesting
 
     public static T Find<T>(Control root, string? text = null) where T : Control =>
         All(root).OfType<T>().First(control => text == null || control.Text == text);
+
+    /// <summary>
+    /// Hands every open window to <paramref name="act"/> from a timer, which a modal loop
+    /// (ShowDialog, MessageBox) keeps running, until disposed. A click that opens a dialog is
+    /// posted with BeginInvoke so the timer is free to act on that dialog too.
+    /// </summary>
+    public static IDisposable EveryOpenWindow(Action<Form> act)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 100 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) act(form);
+        };
+        timer.Start();
+        return timer;
+    }
+
+    /// <summary>Under Mono a MessageBox is a MessageBoxForm that keeps its message in msgbox_text.</summary>
+    public static string? MessageBoxText(Form form) => form.GetType().Name == "MessageBoxForm"
+        ? (string?)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(form)
+        : null;
 }

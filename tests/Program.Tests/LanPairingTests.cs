@@ -1,11 +1,11 @@
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using DalleTra;
 using Org.BouncyCastle.Crypto.Generators;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Security;
 using Org.BouncyCastle.X509;
+using static Program.Tests.FormsTesting;
 
 namespace Program.Tests;
 
@@ -13,30 +13,22 @@ namespace Program.Tests;
 public sealed class LanPairingTests
 {
     /// <summary>
-    /// Answers the SERVER's approval prompt. Under Mono a MessageBox is a modal form with Yes/No
-    /// buttons that keeps its message in msgbox_text; the prompt is answered from a timer that the
-    /// modal loop runs, and what it and the CLIENT's pairing window showed is recorded.
+    /// Answers the SERVER's approval prompt and records what it and the CLIENT's pairing window
+    /// showed.
     /// </summary>
     private sealed class PromptAnswerer : IDisposable
     {
-        private readonly System.Windows.Forms.Timer _timer = new() { Interval = 100 };
+        private readonly IDisposable _timer;
         public readonly List<(string Server, string Client)> Prompts = new();
 
-        public PromptAnswerer(bool approve)
+        public PromptAnswerer(bool approve) => _timer = EveryOpenWindow(form =>
         {
-            _timer.Tick += (_, _) =>
-            {
-                var forms = Application.OpenForms.Cast<Form>().ToArray();
-                var box = forms.FirstOrDefault(form => form.GetType().Name == "MessageBoxForm");
-                if (box == null) return;
-                string client = forms.Where(form => form.Text == "DalleTra - Pairing")
-                    .Select(form => form.Controls[0].Text).FirstOrDefault() ?? "";
-                Prompts.Add(((string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)!
-                    .GetValue(box)!, client));
-                box.Controls.OfType<Button>().First(button => button.Text == (approve ? "Yes" : "No")).PerformClick();
-            };
-            _timer.Start();
-        }
+            if (MessageBoxText(form) is not string message) return;
+            string client = Application.OpenForms.Cast<Form>().Where(window => window.Text == "DalleTra - Pairing")
+                .Select(window => window.Controls[0].Text).FirstOrDefault() ?? "";
+            Prompts.Add((message, client));
+            form.Controls.OfType<Button>().First(button => button.Text == (approve ? "Yes" : "No")).PerformClick();
+        });
 
         public void Dispose() => _timer.Dispose();
     }
