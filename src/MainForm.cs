@@ -83,7 +83,7 @@ namespace DalleTra
             var commands = new FlowLayoutPanel
             {
                 Dock = DockStyle.Bottom,
-                Height = 110,
+                Height = 156,
                 FlowDirection = FlowDirection.TopDown,
                 WrapContents = false,
                 BackColor = Color.FromArgb(24, 69, 90),
@@ -100,7 +100,6 @@ namespace DalleTra
                 tools.ShowDialog(this);
             };
             commands.Controls.Add(adminTools);
-            commands.Height += 46;
             commands.Controls.Add(refresh);
             commands.Controls.Add(logout);
 
