@@ -121,18 +121,8 @@ namespace DalleTra
 
         private static Button CreateButton(string text, Color color)
         {
-            var button = new Button
-            {
-                Text = text,
-                Size = new Size(100, 32),
-                FlatStyle = FlatStyle.Flat,
-                BackColor = color,
-                ForeColor = Color.White,
-                Font = new Font("Segoe UI", 9F, FontStyle.Bold),
-                Margin = new Padding(8, 0, 0, 0),
-                Cursor = Cursors.Hand
-            };
-            button.FlatAppearance.BorderSize = 0;
+            var button = MainForm.CreateFlatButton(text, color, new Size(100, 32), 9F);
+            button.Margin = new Padding(8, 0, 0, 0);
             return button;
         }
 

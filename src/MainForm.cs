@@ -89,11 +89,11 @@ namespace DalleTra
                 BackColor = Color.FromArgb(24, 69, 90),
                 Padding = new Padding(8, 4, 8, 4)
             };
-            var refresh = CreateCommandButton("Refresh", Color.Teal);
+            var refresh = CreateFlatButton("Refresh", Color.Teal, new Size(182, 40));
             refresh.Click += async (_, _) => await RefreshCurrentAsync();
-            var logout = CreateCommandButton("Logout", Color.Firebrick);
+            var logout = CreateFlatButton("Logout", Color.Firebrick, new Size(182, 40));
             logout.Click += (_, _) => Logout();
-            var adminTools = CreateCommandButton("Administrative Tools", Color.FromArgb(30, 105, 170));
+            var adminTools = CreateFlatButton("Administrative Tools", Color.FromArgb(30, 105, 170), new Size(182, 40));
             adminTools.Click += (_, _) =>
             {
                 using var tools = new AdministrativeToolsForm();
@@ -151,16 +151,20 @@ namespace DalleTra
             return Task.CompletedTask;
         }
 
-        private static Button CreateCommandButton(string text, Color color)
+        /// <summary>
+        /// A borderless flat button in one colour with white bold text, as the main window, the
+        /// setup steps, User Management and the Audit Trail show them.
+        /// </summary>
+        internal static Button CreateFlatButton(string text, Color color, Size size, float fontSize = 9.5F)
         {
             var button = new Button
             {
                 Text = text,
-                Size = new Size(182, 40),
+                Size = size,
                 FlatStyle = FlatStyle.Flat,
                 BackColor = color,
                 ForeColor = Color.White,
-                Font = new Font("Segoe UI", 9.5F, FontStyle.Bold),
+                Font = new Font("Segoe UI", fontSize, FontStyle.Bold),
                 Cursor = Cursors.Hand
             };
             button.FlatAppearance.BorderSize = 0;

@@ -90,18 +90,8 @@ namespace DalleTra
         /// </summary>
         public Button AddButton(string text, Color color, int x, int y, int width)
         {
-            var button = new Button
-            {
-                Text = text,
-                FlatStyle = FlatStyle.Flat,
-                BackColor = color,
-                ForeColor = Color.White,
-                Font = new Font("Segoe UI", 9.5F, FontStyle.Bold),
-                Cursor = Cursors.Hand,
-                Location = new Point(x, y),
-                Size = new Size(width, 40)
-            };
-            button.FlatAppearance.BorderSize = 0;
+            var button = MainForm.CreateFlatButton(text, color, new Size(width, 40));
+            button.Location = new Point(x, y);
             _card.Controls.Add(button);
             if (y + 60 > _card.Height)
             {

@@ -99,19 +99,9 @@ namespace DalleTra
             };
             Controls.Add(lblStatus);
 
-            var btnClose = new Button
-            {
-                Text = "Close",
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Color.FromArgb(90, 100, 110),
-                ForeColor = Color.White,
-                Font = new Font("Segoe UI", 9.5F, FontStyle.Bold),
-                Cursor = Cursors.Hand,
-                Location = new Point(880, 727),
-                Size = new Size(150, 42),
-                DialogResult = DialogResult.Cancel
-            };
-            btnClose.FlatAppearance.BorderSize = 0;
+            var btnClose = MainForm.CreateFlatButton("Close", Color.FromArgb(90, 100, 110), new Size(150, 42));
+            btnClose.Location = new Point(880, 727);
+            btnClose.DialogResult = DialogResult.Cancel;
             Controls.Add(btnClose);
             CancelButton = btnClose;
 
@@ -150,18 +140,8 @@ namespace DalleTra
 
         private static Button AddButton(Control card, string text, Color color, ref int y)
         {
-            var button = new Button
-            {
-                Text = text,
-                FlatStyle = FlatStyle.Flat,
-                BackColor = color,
-                ForeColor = Color.White,
-                Font = new Font("Segoe UI", 9.5F, FontStyle.Bold),
-                Cursor = Cursors.Hand,
-                Location = new Point(20, y),
-                Size = new Size(320, 36)
-            };
-            button.FlatAppearance.BorderSize = 0;
+            var button = MainForm.CreateFlatButton(text, color, new Size(320, 36));
+            button.Location = new Point(20, y);
             card.Controls.Add(button);
             y += 44;
             return button;

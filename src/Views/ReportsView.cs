@@ -767,19 +767,9 @@ namespace DalleTra.Views
 
         private static Button CreateAdminButton(string text, Color color, int width)
         {
-            var button = new Button
-            {
-                Text = text,
-                Size = new Size(width, 32),
-                BackColor = color,
-                ForeColor = Color.White,
-                FlatStyle = FlatStyle.Flat,
-                Cursor = Cursors.Hand,
-                Font = new Font("Segoe UI", 9F, FontStyle.Bold),
-                Margin = new Padding(3, 3, 8, 3),
-                UseVisualStyleBackColor = false
-            };
-            button.FlatAppearance.BorderSize = 0;
+            var button = MainForm.CreateFlatButton(text, color, new Size(width, 32), 9F);
+            button.Margin = new Padding(3, 3, 8, 3);
+            button.UseVisualStyleBackColor = false;
             return button;
         }
 
