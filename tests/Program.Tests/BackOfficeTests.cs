@@ -3,6 +3,7 @@ using System.Reflection;
 using DalleTra;
 using DalleTra.Data;
 using DalleTra.Views;
+using static Program.Tests.DatabaseFixture;
 
 namespace Program.Tests;
 
@@ -14,23 +15,12 @@ public sealed class BackOfficeTests : IDisposable
 
     public void Dispose() => UserSession.Clear();
 
-    private static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
-
-    /// <summary>A cash sale of one line that uses <paramref name="used"/> of an item bought at 4 each.</summary>
+    /// <summary>A cash sale of one line that uses <paramref name="used"/> of ten items bought at 4 each.</summary>
     private static (int SaleId, int ItemId) CashSaleUsingStock(decimal total, decimal used)
     {
-        string name = "Toner " + Unique();
-        DatabaseHelper.AddInventoryItem(name, "Pieces", 0m, true);
-        int itemId = Convert.ToInt32(DatabaseHelper.GetInventoryItems().Select("Name = '" + name + "'")[0]["Id"]);
-        DatabaseHelper.RecordInventoryPurchase(itemId, DateTime.Today, 10m, 4m, "", "", "");
-        var line = new SaleItemData { Description = "Printing " + Unique(), Quantity = 1m, UnitPrice = total, LineTotal = total };
-        line.InventoryItems.Add(new CustomSaleInventoryData { InventoryItemId = itemId, QuantityUsed = used });
-        return (DatabaseHelper.CompleteSale("TS-" + Unique(), "Cash", total, "None", 0m, 0m, total, total, 0m,
-            new List<SaleItemData> { line }), itemId);
+        int itemId = SalesTests.StockedItem(10m, 4m);
+        return (SalesTests.CashSale("TS-" + Unique(), SalesTests.Line(total, itemId, used), total, total), itemId);
     }
-
-    private static decimal Stock(int itemId) =>
-        Convert.ToDecimal(DatabaseHelper.GetInventoryItems().Select("Id = " + itemId)[0]["CurrentStock"]);
 
     [Fact]
     public void AnExpenseInANewCategoryIsListedAndTotalledForItsPeriod()
@@ -66,12 +56,12 @@ public sealed class BackOfficeTests : IDisposable
     public void ACancelledSaleStaysListedAsCancelledAndGivesItsStockBack()
     {
         var (saleId, itemId) = CashSaleUsingStock(60m, 3m);
-        Assert.Equal(7m, Stock(itemId));
+        Assert.Equal(7m, SalesTests.Stock(itemId));
         DatabaseHelper.CancelSale(saleId, "Customer returned the job");
         string number = (string)DatabaseFixture.Scalar("SELECT SaleNumber FROM Sales WHERE Id = " + saleId)!;
         DataRow row = Assert.Single(DatabaseHelper.GetSalesHistory(1, 100, number).Select());
         Assert.Equal("Cancelled", row["SaleStatus"]);
-        Assert.Equal(10m, Stock(itemId));
+        Assert.Equal(10m, SalesTests.Stock(itemId));
         UserSession.CurrentRole = "User";
         Assert.Throws<UnauthorizedAccessException>(() => DatabaseHelper.CancelSale(saleId, "again"));
     }

@@ -3,6 +3,7 @@ using DalleTra;
 using DalleTra.Data;
 using DalleTra.Printing;
 using DalleTra.Views;
+using static Program.Tests.DatabaseFixture;
 using static Program.Tests.FormsTesting;
 
 namespace Program.Tests;
@@ -10,8 +11,6 @@ namespace Program.Tests;
 [Collection("Database")]
 public sealed class CreditAndDepositTests
 {
-    private static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
-
     /// <summary>A credit sale of one custom line, as checkout records it.</summary>
     private static (int CustomerId, int CreditSaleId) CreditSale(decimal total, decimal initialPayment)
     {

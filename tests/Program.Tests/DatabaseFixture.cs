@@ -62,6 +62,9 @@ public sealed class DatabaseFixture
 
     public static void SignInAdmin() => SignIn(AdminUsername, AdminPassword);
 
+    /// <summary>A fresh suffix for names that must not clash between tests.</summary>
+    public static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
+
     private static string FindRepositoryRoot()
     {
         var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);

@@ -2,6 +2,7 @@ using System.Data;
 using DalleTra;
 using DalleTra.Data;
 using DalleTra.Views;
+using static Program.Tests.DatabaseFixture;
 using static Program.Tests.FormsTesting;
 
 namespace Program.Tests;
@@ -14,28 +15,26 @@ public sealed class SalesTests : IDisposable
 
     public void Dispose() => UserSession.Clear();
 
-    private static string Unique() => Guid.NewGuid().ToString("N").Substring(0, 10);
-
-    private static int StockedItem(decimal quantity)
+    internal static int StockedItem(decimal quantity, decimal unitCost = 2m)
     {
         string name = "Paper " + Unique();
         DatabaseHelper.AddInventoryItem(name, "Pieces", 0m, true);
         int itemId = Convert.ToInt32(DatabaseHelper.GetInventoryItems().Select("Name = '" + name + "'")[0]["Id"]);
-        DatabaseHelper.RecordInventoryPurchase(itemId, DateTime.Today, quantity, 2m, "", "", "");
+        DatabaseHelper.RecordInventoryPurchase(itemId, DateTime.Today, quantity, unitCost, "", "", "");
         return itemId;
     }
 
-    private static decimal Stock(int itemId) =>
+    internal static decimal Stock(int itemId) =>
         Convert.ToDecimal(DatabaseHelper.GetInventoryItems().Select("Id = " + itemId)[0]["CurrentStock"]);
 
-    private static List<SaleItemData> Line(decimal price, int? usesItem = null, decimal used = 0m)
+    internal static List<SaleItemData> Line(decimal price, int? usesItem = null, decimal used = 0m)
     {
         var item = new SaleItemData { Description = "Service " + Unique(), Quantity = 1m, UnitPrice = price, LineTotal = price };
         if (usesItem.HasValue) item.InventoryItems.Add(new CustomSaleInventoryData { InventoryItemId = usesItem.Value, QuantityUsed = used });
         return new List<SaleItemData> { item };
     }
 
-    private static int CashSale(string number, List<SaleItemData> items, decimal total, decimal tendered) =>
+    internal static int CashSale(string number, List<SaleItemData> items, decimal total, decimal tendered) =>
         DatabaseHelper.CompleteSale(number, "Cash", total, "None", 0m, 0m, total, tendered, tendered - total, items);
 
     private static object? SaleColumn(int saleId, string column) =>
