@@ -97,6 +97,8 @@ namespace DalleTra
             // Start with no selection. Otherwise the first item would be preselected, and Add To
             // Sale would record it as used.
             cmbInventoryItem.SelectedIndex = -1;
+            // Binding selects the first item again when the form is shown, so clear it then too.
+            Shown += (sender, e) => cmbInventoryItem.SelectedIndex = -1;
         }
 
         private void btnAddItem_Click(object? sender, EventArgs e)
