@@ -484,7 +484,8 @@ WHERE cs.Id = @creditSaleId AND s.IsCancelled = 0;"))
         /// Runs inside the caller's sale-cancellation transaction and never commits or rolls back
         /// itself. A sale with no deposit application is a no-op. At most one application per sale
         /// is expected; a second one aborts the cancellation rather than restoring only part. Any
-        /// "Received" row already tagged with this sale id blocks a second restore.
+        /// "Received" row already tagged with this sale id, other than a credit-repayment restore,
+        /// blocks a second restore.
         /// </summary>
         internal static void RestoreAfterSaleCancellation(
             MySqlConnection connection,
@@ -517,11 +518,12 @@ FOR UPDATE");
             LockDeposit(connection, tx, depositId);
 
             // Restores are the only "Received" rows written with a SaleId, so any count above zero
-            // means this sale was already handled. A credit-repayment restore tagged with the same
-            // sale would also trip this check.
+            // means this sale was already handled. Credit-repayment restores tagged with the same
+            // sale are recognised by their reference and not counted.
             using (var duplicate = Command(connection, tx,
                 @"SELECT COUNT(*) FROM CustomerDepositTransactions
-WHERE SaleId = @sale AND TransactionType = 'Received'"))
+WHERE SaleId = @sale AND TransactionType = 'Received'
+  AND (Reference IS NULL OR Reference NOT LIKE 'GSQ-CREDIT-RESTORE-%')"))
             {
                 duplicate.Parameters.AddWithValue("@sale", saleId);
                 if (Convert.ToInt64(duplicate.ExecuteScalar()) != 0)
