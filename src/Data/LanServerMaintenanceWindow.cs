@@ -764,6 +764,7 @@ namespace DalleTra.Data
             }
             else
             {
+                CancelBeforeLiveChanges();
                 throw new InvalidDataException(
                     "Master Reset refused: unexpected or incomplete database schema.");
             }
