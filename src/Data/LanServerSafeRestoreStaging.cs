@@ -315,6 +315,9 @@ internal static class LanServerSafeRestoreStaging
         Task<string> stderr = process.StandardError.ReadToEndAsync();
         try
         {
+            // The client is told the input is utf8mb4, so it is written as UTF-8 without a byte
+            // order mark, not in the console code page that StandardInput would use.
+            StreamWriter input = new(process.StandardInput.BaseStream, new UTF8Encoding(false));
             using (StreamReader sql = new(backupFile, Encoding.UTF8, true))
             {
                 string? line;
@@ -329,10 +332,11 @@ internal static class LanServerSafeRestoreStaging
                     else if (string.Equals(line.Trim(), "USE `dalletra_lan_dev`;",
                         StringComparison.OrdinalIgnoreCase))
                         line = "USE `" + stageSchema + "`;";
-                    process.StandardInput.WriteLine(line);
+                    input.WriteLine(line);
                 }
             }
             // Closing stdin signals end of input so the client can finish and exit.
+            input.Flush();
             process.StandardInput.Close();
             if (!process.WaitForExit((int)TimeSpan.FromMinutes(30).TotalMilliseconds))
                 throw new TimeoutException("Restore staging import exceeded 30 minutes.");
