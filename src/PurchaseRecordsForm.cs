@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Data;
 using System.Drawing;
 using System.Globalization;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DalleTra.Data;
 
@@ -87,10 +88,8 @@ public class PurchaseRecordsForm : Form
         }
 
         // Escape apostrophes and special LIKE characters so normal searches work correctly.
-        string escapedText = searchText
+        string escapedText = Regex.Replace(searchText, @"[\[\]]", "[$0]")
             .Replace("'", "''")
-            .Replace("[", "[[]")
-            .Replace("]", "[]]")
             .Replace("%", "[%]")
             .Replace("*", "[*]");
 
