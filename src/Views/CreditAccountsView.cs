@@ -1,5 +1,6 @@
 using DalleTra.Data;
 using System.Data;
+using System.Text.RegularExpressions;
 
 namespace DalleTra.Views
 {
@@ -388,10 +389,10 @@ namespace DalleTra.Views
         {
             if (dgvCreditAccounts.DataSource is not DataTable dataTable) return;
             string filter = txtSearchCreditCustomer.Text.Trim();
-            // The escape order matters: brackets are wrapped first, so the brackets added around %
-            // and * are not escaped again. Quotes are doubled so a name such as O'Brien stays
+            // Brackets, % and * are wrapped in a single pass, so the brackets added by the
+            // wrapping are not escaped again. Quotes are doubled so a name such as O'Brien stays
             // inside the string literal of the RowFilter expression.
-            string escaped = filter.Replace("'", "''").Replace("[", "[[]").Replace("]", "[]]").Replace("%", "[%]").Replace("*", "[*]");
+            string escaped = Regex.Replace(filter.Replace("'", "''"), @"[\[\]%*]", "[$0]");
             // An empty or blank search sets an empty filter, which shows every row.
             dataTable.DefaultView.RowFilter = string.IsNullOrWhiteSpace(filter) ? "" : $"Name LIKE '%{escaped}%' OR Phone LIKE '%{escaped}%'";
             // When the filter leaves no rows, SelectionChanged may not fire, so the sales grid is
