@@ -478,8 +478,8 @@ public sealed class CustomerDepositsView : UserControl
         // text cannot close the string literal, and [, ], % and * are wrapped in brackets so they
         // match literally instead of acting as wildcards. For example, "O'Neil 50%" becomes
         // "O''Neil 50[%]".
-        String text = _search.Text.Trim().Replace("'", "''").Replace("[", "[[]")
-            .Replace("]", "[]]").Replace("%", "[%]").Replace("*", "[*]");
+        String text = System.Text.RegularExpressions.Regex.Replace(
+            _search.Text.Trim().Replace("'", "''"), @"[\[\]%*]", "[$0]");
         // An empty filter shows every row. Any other text matches as a substring in any of the
         // four columns, so a phone fragment or part of a deposit number also finds the account.
         _accountData.DefaultView.RowFilter = String.IsNullOrWhiteSpace(text)
