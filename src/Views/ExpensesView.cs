@@ -60,6 +60,9 @@ public partial class ExpensesView : UserControl
         bool filtered = _globalExpenseDateFilterActive;
         DateTime fromDate = dtpExpenseFrom.Value.Date;
         DateTime toDate = dtpExpenseTo.Value.Date;
+        bool showAllDates = _showAllExpenseDates;
+        DateTime appliedFrom = _appliedExpenseFrom;
+        DateTime appliedTo = _appliedExpenseTo;
 
         // An inverted range is not queried. The filter handler is called instead, so the user sees
         // the same warning and focus as pressing Filter.
@@ -74,7 +77,9 @@ public partial class ExpensesView : UserControl
             "Loading Expenses...",
             () => filtered
                 ? DalleTra.Data.DatabaseHelper.GetExpensesByDateRange(fromDate, toDate)
-                : DalleTra.Data.DatabaseHelper.GetExpenses());
+                : showAllDates
+                    ? DalleTra.Data.DatabaseHelper.GetExpenses()
+                    : DalleTra.Data.DatabaseHelper.GetExpensesByDateRange(appliedFrom, appliedTo));
         // The control can be closed while the background load runs. Touching its controls after
         // disposal would throw, so the result is dropped.
         if (IsDisposed || Disposing) return;
