@@ -129,9 +129,9 @@ namespace DalleTra.Views
         {
             try
             {
-                // Only active units are requested, so the Status column will normally read
-                // "Active" and a deactivated unit drops out of the grid after the reload.
-                DataTable units = DalleTra.Data.DatabaseHelper.GetInventoryUnits(includeInactive: false);
+                // Inactive units are requested as well, so a deactivated unit stays in the grid
+                // after the reload and can be selected and activated again.
+                DataTable units = DalleTra.Data.DatabaseHelper.GetInventoryUnits(includeInactive: true);
 
                 // Status is added on the client and filled from IsActive, where 1 means active;
                 // any other value shows as "Inactive".
