@@ -140,9 +140,9 @@ public class ReceiptPreviewForm : Form
                 MessageBoxButtons.OK,
                 MessageBoxIcon.Warning);
 
-            // Closing from inside the constructor happens before the form is shown; the return
-            // also skips building the receipt, so the printer below receives an empty text.
-            Close();
+            // Closing is deferred to the Load event so the form has a handle when it closes; the
+            // return also skips building the receipt, so the printer below receives an empty text.
+            Load += (_, _) => Close();
             return;
         }
 
