@@ -740,7 +740,7 @@ namespace DalleTra.Views
                 {
                     dtpToDate.Value = dtpFromDate.Value.Date;
                 }
-                else if (sender == dtpToDate)
+                else
                 {
                     dtpFromDate.Value = dtpToDate.Value.Date;
                 }
