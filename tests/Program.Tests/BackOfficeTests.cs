@@ -4,6 +4,7 @@ using DalleTra;
 using DalleTra.Data;
 using DalleTra.Views;
 using static Program.Tests.DatabaseFixture;
+using static Program.Tests.FormsTesting;
 
 namespace Program.Tests;
 
@@ -34,6 +35,17 @@ public sealed class BackOfficeTests : IDisposable
         DataRow[] listed = DatabaseHelper.GetExpensesByDateRange(day, day).Select();
         Assert.Equal("Parcel to Nakuru", Assert.Single(listed)["Description"]);
         Assert.Equal(350m, listed.Sum(row => Convert.ToDecimal(row["Amount"])));
+
+        // The page shows this month, and so does its Refresh.
+        using var main = new MainForm();
+        main.Show();
+        Find<ListBox>(main).SelectedItem = "Expenses";
+        var grid = All(main).OfType<DataGridView>().Single(control => control.Name == "dgvExpenses");
+        WaitUntil(() => grid.DataSource is DataTable);
+        object loaded = grid.DataSource;
+        Find<Button>(main, "Refresh").PerformClick();
+        WaitUntil(() => grid.DataSource != loaded);
+        Assert.Empty(((DataTable)grid.DataSource).Select("Description = 'Parcel to Nakuru'"));
     }
 
     [Fact]

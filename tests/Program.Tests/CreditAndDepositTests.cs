@@ -201,20 +201,26 @@ public sealed class CreditAndDepositTests
     public void CreditAndDepositPagesOpenInTheMainWindowWithDepositTransactionsEnabled()
     {
         DatabaseFixture.SignInAdmin();
+        CreditSale(100m, 0m);
+        OpenDeposit(50m, out _);
         using var main = new MainForm();
         main.Show();
         var navigation = Find<ListBox>(main);
         navigation.SelectedItem = "Credit Accounts";
-        Assert.Single(All(main), control => control.Visible && control is CreditAccountsView);
+        var credit = All(main).OfType<CreditAccountsView>().Single(control => control.Visible);
+        var creditAccounts = All(credit).OfType<DataGridView>().Single(grid => grid.Name == "dgvCreditAccounts");
         navigation.SelectedItem = "Customer Deposits";
         var deposits = All(main).OfType<CustomerDepositsView>().Single(control => control.Visible);
         var newDeposit = Find<Button>(deposits, "New Deposit");
-        for (int wait = 0; wait < 200 && !newDeposit.Enabled; wait++)
-        {
-            Application.DoEvents();
-            Thread.Sleep(25);
-        }
+        var depositAccounts = All(deposits).OfType<DataGridView>().First();
+        WaitUntil(() => newDeposit.Enabled && creditAccounts.Rows.Count > 0 && depositAccounts.Rows.Count > 0);
         Assert.True(newDeposit.Enabled);
+
+        // A bracket in either search is looked for as itself; no name here holds one.
+        All(credit).OfType<TextBox>().Single(box => box.Name == "txtSearchCreditCustomer").Text = "[";
+        Assert.Equal(0, creditAccounts.Rows.Count);
+        Find<TextBox>(deposits).Text = "[";
+        Assert.Equal(0, depositAccounts.Rows.Count);
         UserSession.Clear();
     }
 }

@@ -33,6 +33,16 @@ public static class FormsTesting
         return timer;
     }
 
+    /// <summary>Lets the window's loads and timers run until <paramref name="done"/> holds, for at most five seconds.</summary>
+    public static void WaitUntil(Func<bool> done)
+    {
+        for (int wait = 0; wait < 200 && !done(); wait++)
+        {
+            Application.DoEvents();
+            Thread.Sleep(25);
+        }
+    }
+
     /// <summary>Under Mono a MessageBox is a MessageBoxForm that keeps its message in msgbox_text.</summary>
     public static string? MessageBoxText(Form form) => form.GetType().Name == "MessageBoxForm"
         ? (string?)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(form)

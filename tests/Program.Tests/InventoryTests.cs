@@ -127,6 +127,23 @@ public sealed class InventoryTests : IDisposable
         Assert.DoesNotContain(DatabaseHelper.GetInventoryUnits(activeOnly: true).Rows.Cast<DataRow>(), row => Equals(row["Name"], renamed));
         Assert.Equal(0, Convert.ToInt32(Row(DatabaseHelper.GetInventoryUnits(), "Name", renamed)["IsActive"]));
         Assert.Equal(renamed, Row(DatabaseHelper.GetInventoryItems(), "Id", itemId)["Unit"]);
+
+        // The units window still lists it, and activates it again.
+        using var units = new ManageInventoryUnitsForm();
+        units.Show();
+        var grid = Find<DataGridView>(units);
+        var listed = grid.Rows.Cast<DataGridViewRow>().Single(row => Equals(row.Cells["Name"].Value, renamed));
+        Assert.Equal("Inactive", listed.Cells["Status"].Value);
+        grid.ClearSelection();
+        listed.Selected = true;
+        using (EveryOpenWindow(window =>
+        {
+            if (MessageBoxText(window) != null) All(window).OfType<Button>().First(button => button.Text is "Yes" or "OK").PerformClick();
+        }))
+        {
+            Find<Button>(units, "Deactivate").PerformClick();
+        }
+        Assert.Equal(1, Convert.ToInt32(Row(DatabaseHelper.GetInventoryUnits(), "Name", renamed)["IsActive"]));
     }
 
     [Fact]
@@ -134,7 +151,7 @@ public sealed class InventoryTests : IDisposable
     {
         string name = "Paper Roll " + _tag, supplier = "Wanjiru Traders " + _tag;
         int itemId = NewItem(name);
-        DatabaseHelper.RecordInventoryPurchase(itemId, DateTime.Today, 4m, 3m, supplier, "INV-" + _tag, "");
+        DatabaseHelper.RecordInventoryPurchase(itemId, DateTime.Today, 4m, 3m, supplier, "INV-[" + _tag + "]", "");
         int supplierId = Convert.ToInt32(Row(DatabaseHelper.GetSuppliers(), "Name", supplier)["Id"]);
 
         DatabaseHelper.UpdateSupplier(supplierId, supplier, "0712" + _tag, "", "sales@wanjiru.example", "Nairobi",
@@ -146,7 +163,7 @@ public sealed class InventoryTests : IDisposable
         using var records = new PurchaseRecordsForm();
         records.Show();
         All(records).OfType<TextBox>().Single(box => box.Name == "txtSupplierSearch").Text = "0712" + _tag;
-        All(records).OfType<TextBox>().Single(box => box.Name == "txtPurchaseSearch").Text = "INV-" + _tag;
+        All(records).OfType<TextBox>().Single(box => box.Name == "txtPurchaseSearch").Text = "INV-[" + _tag;
         foreach (DataGridView grid in All(records).OfType<DataGridView>())
         {
             Assert.Single(((DataTable)grid.DataSource).DefaultView.Cast<DataRowView>());

@@ -81,6 +81,13 @@ public sealed class SalesTests : IDisposable
         Assert.Equal(0, All(view).OfType<DataGridView>().ElementAt(1).Rows.Count);
         var recent = All(main).OfType<DataGridView>().Single(grid => grid.Name == "dgvRecentSales");
         Assert.Contains(recent.Rows.Cast<DataGridViewRow>(), row => Equals(row.Cells["SaleNumber"].Value, number));
+
+        // A sale that is not there is reported, and its preview closes by itself.
+        using (EveryOpenWindow(window => { if (MessageBoxText(window) != null) Find<Button>(window, "OK").PerformClick(); }))
+        using (var missing = new ReceiptPreviewForm(int.MaxValue))
+        {
+            Assert.Equal(DialogResult.Cancel, missing.ShowDialog());
+        }
     }
 
     [Fact]
