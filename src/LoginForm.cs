@@ -201,7 +201,7 @@ namespace DalleTra
             footer.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
             footer.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50F));
 
-            Label leftLink = new Label
+            Label copyrightLabel = new Label
             {
                 Text = "© 2026 DALRAREX SQUARE ENTERPRISE",
                 Dock = DockStyle.Fill,
@@ -213,7 +213,7 @@ namespace DalleTra
                 Margin = new Padding(0)
             };
 
-            Label rightLink = new Label
+            Label versionLabel = new Label
             {
                 Text = "Version " + (typeof(LoginForm).Assembly.GetName().Version?.ToString(3) ?? "1.5.6"),
                 Dock = DockStyle.Fill,
@@ -225,8 +225,8 @@ namespace DalleTra
                 Margin = new Padding(0)
             };
 
-            footer.Controls.Add(leftLink, 0, 0);
-            footer.Controls.Add(rightLink, 1, 0);
+            footer.Controls.Add(copyrightLabel, 0, 0);
+            footer.Controls.Add(versionLabel, 1, 0);
             root.Controls.Add(footer, 0, 2);
             // The footer sits in column 0 and spans all three columns, so it runs the full form
             // width instead of only the card's column.

@@ -137,19 +137,19 @@ namespace DalleTra
                 ClientSize = new Size(440, 180),
                 BackColor = Color.White
             };
-            var code = new Label
+            var codeLabel = new Label
             {
                 Dock = DockStyle.Fill,
                 TextAlign = ContentAlignment.MiddleCenter,
                 Font = new Font("Segoe UI", 12F),
                 Text = "Preparing the pairing code..."
             };
-            pairing.Controls.Add(code);
+            pairing.Controls.Add(codeLabel);
             Task<string>? request = null;
             pairing.Shown += (_, _) =>
             {
-                request = Task.Run(() => LanClientPairing.RequestClientCredentialAsync(host, shown =>
-                    pairing.BeginInvoke(new Action(() => code.Text = "PAIRING CODE: " + shown
+                request = Task.Run(() => LanClientPairing.RequestClientCredentialAsync(host, pairingCode =>
+                    pairing.BeginInvoke(new Action(() => codeLabel.Text = "PAIRING CODE: " + pairingCode
                         + "\n\nCheck that the SERVER shows this same code and approve it there."))));
                 request.ContinueWith(_ => pairing.BeginInvoke(new Action(pairing.Close)));
             };

@@ -124,7 +124,7 @@ ORDER BY
                     // rows.
                     DataTable consolidated = rawDt.Clone();
                     
-                    HashSet<string> processedGuids = new HashSet<string>(StringComparer.Ordinal);
+                    HashSet<string> processedMarkers = new HashSet<string>(StringComparer.Ordinal);
 
                     foreach (DataRow row in rawDt.Rows)
                     {
@@ -159,7 +159,7 @@ ORDER BY
                         // Rows sharing a marker are merged once, at the position of the first row
                         // seen in PaymentDate, Id order; later rows of the same group are skipped
                         // here because they were already gathered as children.
-                        if (processedGuids.Add(marker))
+                        if (processedMarkers.Add(marker))
                         {
                             List<DataRow> childRows = new List<DataRow>();
                             // Children are found by prefix match over all raw rows, so a group's

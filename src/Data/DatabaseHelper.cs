@@ -23,7 +23,7 @@ public static partial class DatabaseHelper
     private const string DevSchema = "dalletra_lan_dev";
     private const string DevUser = "gichosquare_lan";
     private const string BackupFolderName = "DalleTra" + "LAN Backup";
-    private const int MaximumLogoutBackups = 10;
+    private const int MaximumBackupsPerType = 10;
 
     private static (string Host, uint Port, bool IsLoopback) GetLanServerSettings()
     {
@@ -500,14 +500,14 @@ public static partial class DatabaseHelper
             return;
         }
 
-        string provisioningMarker = Path.Combine(
+        string provisioningRoot = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
             "DalleTraLAN_DEV_MYSQL");
         string incompleteMarker = Path.Combine(
-            provisioningMarker,
+            provisioningRoot,
             "lan-maintenance-incomplete.marker");
         string finalizationMarker = Path.Combine(
-            provisioningMarker,
+            provisioningRoot,
             "lan-maintenance-finalization-ready.marker");
         // No pruning while a maintenance marker is present.
         if (File.Exists(incompleteMarker) || File.Exists(finalizationMarker))
@@ -545,13 +545,13 @@ public static partial class DatabaseHelper
 
             // Keep the 10 latest backups of each type. Older valid backups are
             // removed only after all retained ones validate.
-            if (dumpPaths.Length > MaximumLogoutBackups)
+            if (dumpPaths.Length > MaximumBackupsPerType)
             {
                 bool retainedSetIsComplete = true;
                 // Names sort newest first because the UTC timestamp is zero-padded, so indexes 0
                 // to 9 are the ten newest. If any of them fails validation, nothing older is
                 // deleted, which means a damaged recent backup can never push a good old one out.
-                for (int retained = 0; retained < MaximumLogoutBackups; retained++)
+                for (int retained = 0; retained < MaximumBackupsPerType; retained++)
                 {
                     if (!ValidateBackupDatabase(dumpPaths[retained], out _))
                     {
@@ -561,7 +561,7 @@ public static partial class DatabaseHelper
                 }
                 if (retainedSetIsComplete)
                 {
-                    for (int oldIndex = MaximumLogoutBackups; oldIndex < dumpPaths.Length; oldIndex++)
+                    for (int oldIndex = MaximumBackupsPerType; oldIndex < dumpPaths.Length; oldIndex++)
                     {
                         // File names are controlled by backup creation.
                         // Delete only these mysqldump-native SQL files here.

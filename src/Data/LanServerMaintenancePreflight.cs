@@ -16,7 +16,7 @@ internal static class LanServerMaintenancePreflight
     /// The administrator account is asked once per elevated process, because recovery reopens a
     /// verified connection for each step.
     /// </summary>
-    private static string[]? _administrator;
+    private static string[]? _administratorCredentials;
 
     /// <summary>
     /// maintenancePassword is the application account's password, which the elevated process gives
@@ -59,7 +59,7 @@ internal static class LanServerMaintenancePreflight
         if (!File.Exists(Path.Combine(provisioningRoot, "provisioning.complete")))
             throw new InvalidOperationException("This is not the provisioned isolated LAN SERVER.");
 
-        if (_administrator == null)
+        if (_administratorCredentials == null)
         {
             // A wrong account keeps the dialog open with MySQL's message, so it can be retried.
             using SetupForm prompt = new("SERVER Maintenance",
@@ -68,7 +68,7 @@ internal static class LanServerMaintenancePreflight
                 "Continue", values =>
                 {
                     MySqlDatabaseInitializer.OpenLocalAdministratorConnection(values[0], values[1]).Dispose();
-                    _administrator = values;
+                    _administratorCredentials = values;
                 });
             if (prompt.ShowDialog() != DialogResult.OK)
                 throw new InvalidOperationException("The MySQL administrator account was not entered. Nothing was changed.");
@@ -76,7 +76,7 @@ internal static class LanServerMaintenancePreflight
 
         // The same local administrator connection the first-run SERVER setup opens, on the LAN schema.
         MySqlConnection connection = MySqlDatabaseInitializer.OpenLocalAdministratorConnection(
-            _administrator![0], _administrator[1]);
+            _administratorCredentials![0], _administratorCredentials[1]);
         try
         {
             connection.ChangeDatabase("dalletra_lan_dev");

@@ -243,13 +243,13 @@ internal static class LanServerMaintenanceRecoveryCompletion
 
         using MySqlConnection root =
             LanServerMaintenancePreflight.OpenVerifiedAdministratorForRecovery();
-        string lockPath = Path.Combine(
+        string journalPath = Path.Combine(
             Environment.GetFolderPath(
                 Environment.SpecialFolder.CommonApplicationData),
             "DalleTraLAN_DEV_MYSQL",
             "lan-maintenance-incomplete.marker");
 
-        bool mutationLock = false;
+        bool locked = false;
 
         try
         {
@@ -259,7 +259,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 throw new InvalidOperationException(
                     "Another SERVER maintenance process holds the recovery lock.");
             }
-            mutationLock = true;
+            locked = true;
 
             if (Number(root,
                   "SELECT (SELECT COUNT(*) FROM mysql.user "
@@ -272,7 +272,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                     "Application privileges can bypass protected recovery mode.");
             }
 
-            byte[] expectedJournal = ReadSmallJournal(lockPath);
+            byte[] expectedJournal = ReadSmallJournal(journalPath);
             LanServerMaintenanceRecoveryCoordinator.VerifiedEvidence expected =
                 inspectPendingTransaction
                     ? LanServerMaintenanceRecoveryCoordinator.InspectPendingTransactionOutcome(
@@ -331,7 +331,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
             // Recovery starts from protected mode and is the only place that lifts it.
             if (!CryptographicOperations.FixedTimeEquals(
                     SHA256.HashData(expectedJournal),
-                    SHA256.HashData(ReadSmallJournal(lockPath)))
+                    SHA256.HashData(ReadSmallJournal(journalPath)))
                 || Number(root, "SELECT @@GLOBAL.read_only") != 1L
                 || Number(root, "SELECT @@GLOBAL.super_read_only") != 0L
                 || Number(root,
@@ -350,7 +350,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 && inspectPendingTransaction
                 && !requireOriginalStateUnchanged)
             {
-                AppendPendingOrdersCommit(lockPath);
+                AppendPendingOrdersCommit(journalPath);
                 var committed = LanServerMaintenanceRecoveryCoordinator
                     .InspectVerifiedEvidence(false);
                 if (committed.Operation != expectedOperation
@@ -363,7 +363,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 && inspectPendingTransaction
                 && !requireOriginalStateUnchanged)
             {
-                AppendOtherIncomeCommit(lockPath);
+                AppendOtherIncomeCommit(journalPath);
                 var committed = LanServerMaintenanceRecoveryCoordinator
                     .InspectVerifiedEvidence(false);
                 if (committed.Operation != expectedOperation
@@ -376,7 +376,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 && inspectPendingTransaction
                 && !requireOriginalStateUnchanged)
             {
-                AppendPendingJobsCommit(lockPath);
+                AppendPendingJobsCommit(journalPath);
                 var committed = LanServerMaintenanceRecoveryCoordinator
                     .InspectVerifiedEvidence(false);
                 if (committed.Operation != expectedOperation
@@ -405,8 +405,8 @@ internal static class LanServerMaintenanceRecoveryCompletion
                 // The marker is deleted only after the server is confirmed writable. If it cannot
                 // be deleted, the catch restores read-only, so the marker and protected mode stay
                 // together.
-                File.Delete(lockPath);
-                if (File.Exists(lockPath))
+                File.Delete(journalPath);
+                if (File.Exists(journalPath))
                     throw new IOException(
                         "Recovery marker was not removed.");
             }
@@ -440,7 +440,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
         }
         finally
         {
-            if (mutationLock)
+            if (locked)
             {
                 try
                 {
@@ -787,7 +787,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
 
         if (expectedOriginal is not null)
         {
-            byte[] expectedJournal;
+            byte[] expectedFingerprint;
             if (!expectedOriginal.StartsWith(
                     "Phase=ORIGINAL_LIVE_SHA256=",
                     StringComparison.Ordinal)
@@ -816,10 +816,10 @@ internal static class LanServerMaintenanceRecoveryCompletion
                         .ComputeLegacyBusinessDataFingerprint(root)
                 : LanServerSafeRestorePromotion
                     .ComputeFullLiveStateFingerprint(root, null);
-            expectedJournal =
+            expectedFingerprint =
                 Convert.FromHexString(expectedOriginal["Phase=ORIGINAL_LIVE_SHA256=".Length..]);
             if (!CryptographicOperations.FixedTimeEquals(
-                    expectedJournal, Convert.FromHexString(current)))
+                    expectedFingerprint, Convert.FromHexString(current)))
             {
                 throw new InvalidDataException(
                     "Original live data changed before recovery.");
@@ -836,19 +836,19 @@ internal static class LanServerMaintenanceRecoveryCompletion
         using MySqlConnection root =
             LanServerMaintenancePreflight
                 .OpenVerifiedAdministratorForRecovery();
-        string lockPath = Path.Combine(
+        string journalPath = Path.Combine(
             Environment.GetFolderPath(
                 Environment.SpecialFolder.CommonApplicationData),
             "DalleTraLAN_DEV_MYSQL",
             "lan-maintenance-incomplete.marker");
-        bool mutation = false;
+        bool locked = false;
         try
         {
             if (Number(root,
                 "SELECT GET_LOCK('" + MaintenanceLock + "', 0)") != 1L)
                 throw new InvalidOperationException(
                     "SERVER recovery lock is unavailable.");
-            mutation = true;
+            locked = true;
             if (Number(root,
                 "SELECT IS_USED_LOCK('" + MaintenanceLock + "')")
                     != Number(root, "SELECT CONNECTION_ID()")
@@ -862,7 +862,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                     + "AND PRIV='CONNECTION_ADMIN')") != 0L)
                 throw new InvalidOperationException(
                     "Protected SERVER recovery is not owned.");
-            byte[] expectedJournal = ReadSmallJournal(lockPath);
+            byte[] expectedJournal = ReadSmallJournal(journalPath);
             LanServerMaintenanceRecoveryCoordinator
                 .PendingOrderRecoveryEvidence before =
                 LanServerMaintenanceRecoveryCoordinator
@@ -875,7 +875,7 @@ internal static class LanServerMaintenanceRecoveryCompletion
                         .PendingOrderRecoveryState.Interrupted24
                 || !CryptographicOperations.FixedTimeEquals(
                     SHA256.HashData(expectedJournal),
-                    SHA256.HashData(ReadSmallJournal(lockPath))))
+                    SHA256.HashData(ReadSmallJournal(journalPath))))
                 throw new InvalidDataException(
                     "Interrupted 24-table evidence changed.");
             const string createSql =
@@ -910,17 +910,17 @@ internal static class LanServerMaintenanceRecoveryCompletion
                         .PendingOrderRecoveryState.Complete25
                 || !CryptographicOperations.FixedTimeEquals(
                     SHA256.HashData(expectedJournal),
-                    SHA256.HashData(ReadSmallJournal(lockPath))))
+                    SHA256.HashData(ReadSmallJournal(journalPath))))
                 throw new InvalidDataException(
                     "Interrupted Pending Orders recovery was not verified.");
-            AppendPendingOrdersCommit(lockPath);
+            AppendPendingOrdersCommit(journalPath);
         }
         finally
         {
             // The lock is released before completion runs. Completion opens its own administrator
             // connection and takes the lock with a zero timeout, so it would fail while this
             // session still held it.
-            if (mutation)
+            if (locked)
             {
                 try
                 {

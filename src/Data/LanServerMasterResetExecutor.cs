@@ -81,7 +81,7 @@ internal static class LanServerMasterResetExecutor
     /// null when the administrator declined. Failures are shown as the schema upgrade command shows
     /// them.
     /// </summary>
-    private static void Run(string command, Func<MySqlConnection, string?> execute)
+    private static void Run(string operationName, Func<MySqlConnection, string?> execute)
     {
         Environment.ExitCode = 0;
         try
@@ -98,10 +98,10 @@ internal static class LanServerMasterResetExecutor
                 Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DalleTraLAN_DEV_MYSQL");
             string? result = File.Exists(Path.Combine(folder, "lan-maintenance-finalization-ready.marker")) ||
                 File.Exists(Path.Combine(folder, "lan-maintenance-incomplete.marker"))
-                ? RecoverEarlierMaintenance(folder, command)
+                ? RecoverEarlierMaintenance(folder, operationName)
                 : execute(connection);
             if (result == null) return;
-            MessageBox.Show(result, "DalleTraLAN - " + command, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(result, "DalleTraLAN - " + operationName, MessageBoxButtons.OK, MessageBoxIcon.Information);
             Environment.ExitCode = RestartExitCode;
         }
         catch (Exception ex)
@@ -110,9 +110,9 @@ internal static class LanServerMasterResetExecutor
                 ? ex.Message
                 : "Verification stopped (" + ex.GetType().Name + ").";
             MessageBox.Show(
-                "The " + command + " did not complete.\n\n" + stopMessage +
+                "The " + operationName + " did not complete.\n\n" + stopMessage +
                 "\n\nIf maintenance/recovery was interrupted, do not manually change MySQL read-only settings or remove recovery markers. Start Restore or Master Reset again on this SERVER for the supervised recovery.",
-                "DalleTraLAN - " + command + " Stopped",
+                "DalleTraLAN - " + operationName + " Stopped",
                 MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
     }
@@ -124,10 +124,10 @@ internal static class LanServerMasterResetExecutor
     /// approval. The journal's phases only choose the recovery step; each step verifies the journal,
     /// the safety backup and the database itself and refuses when they don't match.
     /// </summary>
-    private static string? RecoverEarlierMaintenance(string folder, string command)
+    private static string? RecoverEarlierMaintenance(string folder, string operationName)
     {
         const string title = "DalleTraLAN - Supervised Recovery";
-        string done = "\n\nThe SERVER accepts changes again. Start " + command + " again to continue.";
+        string done = "\n\nThe SERVER accepts changes again. Start " + operationName + " again to continue.";
         if (File.Exists(Path.Combine(folder, "lan-maintenance-finalization-ready.marker")))
         {
             string finished = LanServerMaintenanceRecoveryCoordinator.InspectVerifiedEvidence(true).Operation;

@@ -333,10 +333,10 @@ internal static class LanServerSafeRestorePromotion
             Number(root, "SELECT @@GLOBAL.read_only") != 1 || Number(root, "SELECT @@GLOBAL.super_read_only") != 0)
             throw new InvalidOperationException("Protected SERVER maintenance is required.");
 
-        var root25 = GetOperationalTables(root);
+        var liveTables = GetOperationalTables(root);
         // The table set has already been verified by GetOperationalTables. Only the 25 tables that
         // existed before OtherIncome are hashed.
-        if (root25.Length != 25 && root25.Length != 26)
+        if (liveTables.Length != 25 && liveTables.Length != 26)
             throw new InvalidDataException("Other Income upgrade requires 25 or 26 verified tables.");
         var original25 = Tables.Concat(CustomerDepositSchemaUpgrade.NewTables)
             .Concat(PendingOrderSchemaInspection.PendingTables).ToArray();

@@ -111,19 +111,19 @@ internal static class LanServerSafeRestoreStaging
             // Staging tables are reread after each upgrade step because every step is chosen by
             // the exact table set left by the one before.
             HashSet<string> imported = ReadTableSet(root, stageSchema);
-            HashSet<string> expectedPreDeposit = new(ExpectedTables, StringComparer.OrdinalIgnoreCase);
+            HashSet<string> expectedBeforeSalePayments = new(ExpectedTables, StringComparer.OrdinalIgnoreCase);
             // A backup from before sale payments has the base tables minus SalePayments; that set
             // alone triggers the SalePayments upgrade below.
-            expectedPreDeposit.Remove("SalePayments");
+            expectedBeforeSalePayments.Remove("SalePayments");
 
-            HashSet<string> expectedDepositAlreadyPresent = new(ExpectedTables,
+            HashSet<string> expectedBeforeDeposits = new(ExpectedTables,
                 StringComparer.OrdinalIgnoreCase);
-            HashSet<string> expectedPendingAlreadyPresent = new(ExpectedWithDeposits,
+            HashSet<string> expectedBeforePendingOrders = new(ExpectedWithDeposits,
                 StringComparer.OrdinalIgnoreCase);
 
             // Only an exact match triggers the upgrade; a partial or extra table set falls through
             // and is rejected by the final comparison.
-            if (imported.SetEquals(expectedPreDeposit))
+            if (imported.SetEquals(expectedBeforeSalePayments))
             {
                 // Expand only the imported pre-deposit staging copy. After this, staging
                 // can reuse the same exact structural comparison below.
@@ -152,14 +152,14 @@ internal static class LanServerSafeRestoreStaging
             // 20-table backup against a 26-table live schema gains SalePayments, then the two
             // deposit tables, then the pending tables, then OtherIncome.
             if (liveExpected.Length >= ExpectedWithDeposits.Length &&
-                imported.SetEquals(expectedDepositAlreadyPresent))
+                imported.SetEquals(expectedBeforeDeposits))
             {
                 CreateEmptyDepositTablesInStaging(root, stageSchema);
                 imported = ReadTableSet(root, stageSchema);
             }
 
             if (liveExpected.Length >= ExpectedWithPending.Length &&
-                imported.SetEquals(expectedPendingAlreadyPresent))
+                imported.SetEquals(expectedBeforePendingOrders))
             {
                 CreateEmptyPendingTablesInStaging(root, stageSchema);
                 imported = ReadTableSet(root, stageSchema);

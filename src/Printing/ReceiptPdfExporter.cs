@@ -156,10 +156,10 @@ internal static class ReceiptPdfExporter
             return;
         }
 
-        string strictPdfPath;
+        string temporaryPdfPath;
         try
         {
-            strictPdfPath = CreateTemporaryReceipt(receiptText, baseName);
+            temporaryPdfPath = CreateTemporaryReceipt(receiptText, baseName);
         }
         catch (Exception ex)
         {
@@ -206,7 +206,7 @@ internal static class ReceiptPdfExporter
             Process.Start(new ProcessStartInfo
             {
                 FileName = "explorer.exe",
-                Arguments = "/select,\"" + strictPdfPath + "\"",
+                Arguments = "/select,\"" + temporaryPdfPath + "\"",
                 UseShellExecute = true
             });
             explorerStatus = "File Explorer was requested to highlight the PDF.";
@@ -222,7 +222,7 @@ internal static class ReceiptPdfExporter
             explorerStatus.StartsWith("File Explorer could not highlight", StringComparison.Ordinal))
         {
             MessageBox.Show(dialog,
-                openStatus + "\n" + explorerStatus + "\n\nTemporary PDF:\n" + strictPdfPath,
+                openStatus + "\n" + explorerStatus + "\n\nTemporary PDF:\n" + temporaryPdfPath,
                 "Share Receipt", MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
 

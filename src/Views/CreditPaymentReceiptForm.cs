@@ -314,16 +314,16 @@ namespace DalleTra.Views
             string paymentMethod;
             string notes;
 
-            using (var payment = connection.CreateCommand())
+            using (var paymentCommand = connection.CreateCommand())
             {
-                payment.CommandText =
+                paymentCommand.CommandText =
 @"SELECT PaymentDate, Amount, PaymentMethod, Notes
 FROM CreditPayments
 WHERE Id = @PaymentId AND CreditSaleId = @CreditSaleId
   AND Amount > 0;";
-                payment.Parameters.AddWithValue("@PaymentId", paymentId);
-                payment.Parameters.AddWithValue("@CreditSaleId", creditSaleId);
-                using var reader = payment.ExecuteReader();
+                paymentCommand.Parameters.AddWithValue("@PaymentId", paymentId);
+                paymentCommand.Parameters.AddWithValue("@CreditSaleId", creditSaleId);
+                using var reader = paymentCommand.ExecuteReader();
                 // Only rows with a positive amount are read, so a payment id that belongs to
                 // another sale or has a zero or negative amount gives "Not recorded".
                 if (!reader.Read())
@@ -363,8 +363,8 @@ WHERE Id = @PaymentId AND CreditSaleId = @CreditSaleId
                 batchId = parsedBatchId.ToString("N");
             }
 
-            using var audit = connection.CreateCommand();
-            audit.CommandText =
+            using var auditCommand = connection.CreateCommand();
+            auditCommand.CommandText =
 @"SELECT Action, Details, NewValues, FullName, Username
 FROM AuditLogs
 WHERE Module = 'Credit Sales'
@@ -378,11 +378,11 @@ WHERE Module = 'Credit Sales'
 ORDER BY Id;";
             // RecordId is matched as invariant-culture text, so the sale id is passed as a string
             // rather than an int.
-            audit.Parameters.AddWithValue(
+            auditCommand.Parameters.AddWithValue(
                 "@CreditSaleId",
                 creditSaleId.ToString(CultureInfo.InvariantCulture));
 
-            using var auditReader = audit.ExecuteReader();
+            using var auditReader = auditCommand.ExecuteReader();
             var matches = 0;
             var recordedBy = string.Empty;
             while (auditReader.Read())

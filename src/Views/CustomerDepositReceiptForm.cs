@@ -213,10 +213,10 @@ ORDER BY t.Id;";
                 bool fromSaleReversal = first["SaleId"] != DBNull.Value;
                 // A Received row that carries a SaleId is money restored from a reversed sale, not
                 // cash taken in. It gets its own title, amount label and closing note.
-                bool cancellationPair = transactionType == "Received" && fromSaleReversal;
+                bool restoredFromCancelledSale = transactionType == "Received" && fromSaleReversal;
                 // More than one row means a split payment that is listed line by line in a
                 // breakdown.
-                bool cancellationGroup = transactions.Rows.Count > 1;
+                bool splitPaymentGroup = transactions.Rows.Count > 1;
 
                 decimal receiptTotal = 0;
                 bool anchorFound = false;
@@ -233,7 +233,7 @@ ORDER BY t.Id;";
                     if (Convert.ToInt32(row["DepositId"], CultureInfo.InvariantCulture) != depositId ||
                         !string.Equals(Convert.ToString(row["TransactionType"]), transactionType, StringComparison.Ordinal) ||
                         (row["SaleId"] != DBNull.Value) != fromSaleReversal ||
-                        cancellationGroup && (transactionType != "Received" || cancellationPair))
+                        splitPaymentGroup && (transactionType != "Received" || restoredFromCancelledSale))
                     {
                         throw new InvalidOperationException("The receipt contains inconsistent payment records.");
                     }
@@ -266,7 +266,7 @@ WHERE DepositId = @deposit AND Id <= @lastId;";
                 }
 
                 StringBuilder receipt = new();
-                string title = cancellationPair
+                string title = restoredFromCancelledSale
                     ? "DEPOSIT RESTORED (CANCELLED SALE)"
                     : transactionType switch
                     {
@@ -295,7 +295,7 @@ WHERE DepositId = @deposit AND Id <= @lastId;";
                 AppendReceiptField(receipt, "Recorded by:", cashier, ReceiptWidth);
                 receipt.AppendLine(new string('-', ReceiptWidth));
 
-                if (cancellationGroup)
+                if (splitPaymentGroup)
                 {
                     receipt.AppendLine("PAYMENT BREAKDOWN");
                     foreach (DataRow row in transactions.Rows)
@@ -330,7 +330,7 @@ WHERE DepositId = @deposit AND Id <= @lastId;";
                 }
 
                 receipt.AppendLine(new string('-', ReceiptWidth));
-                string amountLabel = cancellationPair ? "DEPOSIT RESTORED" : transactionType switch
+                string amountLabel = restoredFromCancelledSale ? "DEPOSIT RESTORED" : transactionType switch
                 {
                     "Refund" => "REFUNDED",
                     "AppliedToSale" => "APPLIED TO SALE",
@@ -343,7 +343,7 @@ WHERE DepositId = @deposit AND Id <= @lastId;";
                     AppendReceiptField(receipt, "Notes:", notes, ReceiptWidth);
                 receipt.AppendLine();
                 receipt.AppendLine("Note:");
-                receipt.AppendLine(cancellationPair
+                receipt.AppendLine(restoredFromCancelledSale
                     ? "Internal reversal only - NO cash was received."
                     : "Deposit money is not a completed sale.");
 

@@ -43,12 +43,12 @@ namespace DalleTra.Views
             // only when the button is DarkOrange, which happens when the pending count is above
             // zero.
             var pendingAlertTimer = new System.Windows.Forms.Timer { Interval = 700 };
-            var showDot = false;
+            var showBolt = false;
             _pendingJobsShortcut.Paint += (_, e) =>
             {
                 // The icon flashes on and off each 700 ms tick while jobs are pending. With Teal
                 // or Firebrick backgrounds the Paint handler draws nothing.
-                if (_pendingJobsShortcut.BackColor == Color.DarkOrange && showDot)
+                if (_pendingJobsShortcut.BackColor == Color.DarkOrange && showBolt)
                 {
                     var centerY = _pendingJobsShortcut.Height / 2;
                     Point[] bolt =
@@ -61,8 +61,8 @@ namespace DalleTra.Views
                         new(22, centerY - 3)
                     ];
                     e.Graphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-                    using var boldBrush = new SolidBrush(Color.FromArgb(0, 30, 70));
-                    e.Graphics.FillPolygon(boldBrush, bolt);
+                    using var boltBrush = new SolidBrush(Color.FromArgb(0, 30, 70));
+                    e.Graphics.FillPolygon(boltBrush, bolt);
                 }
             };
             pendingAlertTimer.Tick += (_, _) =>
@@ -70,7 +70,7 @@ namespace DalleTra.Views
                 // Hidden buttons skip the repaint, so the timer costs nothing when the shortcut is
                 // unavailable.
                 if (!_pendingJobsShortcut.Visible) return;
-                showDot = !showDot;
+                showBolt = !showBolt;
                 _pendingJobsShortcut.Invalidate();
             };
             pendingAlertTimer.Start();

@@ -471,8 +471,8 @@ public sealed class OtherIncomeView : UserControl
             _history.DataSource = records;
             foreach (var hidden in new[] { "Id", "Notes", "RecordedBy", "CreatedAt", "IsVoided", "VoidedAt", "VoidedBy", "VoidReason" })
                 if (_history.Columns[hidden] != null) _history.Columns[hidden].Visible = false;
-            var iid = _history.Columns["IncomeDate"];
-            if (iid != null) { iid.HeaderText = "Date / Time"; iid.DefaultCellStyle.Format = "dd MMM yyyy HH:mm"; }
+            var incomeDateColumn = _history.Columns["IncomeDate"];
+            if (incomeDateColumn != null) { incomeDateColumn.HeaderText = "Date / Time"; incomeDateColumn.DefaultCellStyle.Format = "dd MMM yyyy HH:mm"; }
             var pm = _history.Columns["PaymentMethod"];
             if (pm != null) pm.HeaderText = "Payment Method";
             var amt = _history.Columns["Amount"];

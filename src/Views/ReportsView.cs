@@ -347,7 +347,7 @@ namespace DalleTra.Views
             };
 
             // FlowLayoutPanel wraps onto a second row when the window is narrow.
-            var controls = new Panel
+            var filterPanel = new Panel
             {
                 Dock = DockStyle.Top,
                 Height = 102,
@@ -395,8 +395,8 @@ namespace DalleTra.Views
             actionRow.Controls.Add(btnPrintSummary);
             actionRow.Controls.Add(btnPrintDaily);
 
-            controls.Controls.Add(actionRow);
-            controls.Controls.Add(_lblInventoryUsageStatus);
+            filterPanel.Controls.Add(actionRow);
+            filterPanel.Controls.Add(_lblInventoryUsageStatus);
 
             _dgvInventoryUsageSummary = CreateInventoryUsageGrid();
             _dgvInventoryUsageDaily = CreateInventoryUsageGrid();
@@ -431,7 +431,7 @@ namespace DalleTra.Views
             // top-docked filter panel is added after the fill-docked split, or the split would lie
             // underneath it.
             page.Controls.Add(split);
-            page.Controls.Add(controls);
+            page.Controls.Add(filterPanel);
         }
 
         private static DataGridView CreateInventoryUsageGrid()

@@ -395,7 +395,7 @@ namespace DalleTra.Views
             list.SetBounds(15, 15, 870, 390);
             list.Columns["TotalAmount"].DefaultCellStyle.Format = "N2";
             dialog.Controls.Add(list);
-            void Act(string text, int x, Action<DataRow> act)
+            void AddRowActionButton(string text, int x, Action<DataRow> act)
             {
                 var button = new Button { Text = text, Location = new Point(x, 420), Size = new Size(140, 35) };
                 button.Click += (_, _) =>
@@ -413,7 +413,7 @@ namespace DalleTra.Views
                 };
                 dialog.Controls.Add(button);
             }
-            Act("Resume", 15, row =>
+            AddRowActionButton("Resume", 15, row =>
             {
                 PendingOrderData order = PendingOrderStore.Load(Convert.ToInt32(row["Id"]));
                 ClearCart();
@@ -425,7 +425,7 @@ namespace DalleTra.Views
                 ShowCart();
                 dialog.DialogResult = DialogResult.OK;
             });
-            Act("Cancel Order", 165, row =>
+            AddRowActionButton("Cancel Order", 165, row =>
             {
                 if (MessageBox.Show(dialog, "Cancel held order " + row["OrderNumber"] + "?", "Held Orders", MessageBoxButtons.YesNo,
                         MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) == DialogResult.Yes)
