@@ -230,9 +230,9 @@ internal sealed class ThermalReceiptPrinter
         var result = new List<ReceiptLine>();
         string[] raw = _receiptText.Replace("\r\n", "\n")
             .Replace('\r', '\n').Split('\n');
-        // Leading blank lines do not count, so the first text line is centred even after empty
-        // lines. A separator ends the first-line state.
-        bool firstPhysicalLine = true;
+        // Every text line above the first separator is centred: the receipt's heading block of
+        // business name, address, phone and email.
+        bool beforeFirstSeparator = true;
 
         foreach (string rawLine in raw)
         {
@@ -246,11 +246,10 @@ internal sealed class ThermalReceiptPrinter
             if (IsSeparator(line))
             {
                 result.Add(new ReceiptLine(string.Empty, Separator: line[0]));
-                firstPhysicalLine = false;
+                beforeFirstSeparator = false;
                 continue;
             }
 
-            bool firstLine = firstPhysicalLine;
             bool businessHeading = !string.IsNullOrWhiteSpace(_businessName)
                 && line.Equals(_businessName, StringComparison.OrdinalIgnoreCase);
             // A heading is all capitals, has no colon, and was indented by at least four spaces
@@ -258,7 +257,7 @@ internal sealed class ThermalReceiptPrinter
             bool headingLine = line.Equals(line.ToUpperInvariant())
                 && !line.Contains(':')
                 && rawLine.StartsWith("    ", StringComparison.Ordinal);
-            bool centered = firstLine || headingLine;
+            bool centered = beforeFirstSeparator || headingLine;
             bool bold = businessHeading || headingLine
                 || line.StartsWith("TOTAL:", StringComparison.OrdinalIgnoreCase)
                 || line.StartsWith("NEW BALANCE:", StringComparison.OrdinalIgnoreCase)
