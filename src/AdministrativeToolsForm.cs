@@ -1008,14 +1008,14 @@ namespace DalleTra
             object sender,
             EventArgs e)
         {
-            LaunchElevatedMaintenance("--gsq-lan-internal-safe-restore");
+            LaunchElevatedMaintenance(LanServerMasterResetExecutor.SafeRestoreCommand);
         }
 
         private void btnMasterResetDatabase_Click(
             object sender,
             EventArgs e)
         {
-            LaunchElevatedMaintenance("--gsq-lan-internal-master-reset");
+            LaunchElevatedMaintenance(LanServerMasterResetExecutor.MasterResetCommand);
         }
 
         /// <summary>
@@ -1055,9 +1055,9 @@ namespace DalleTra
                 // Only these two argument strings may ever be passed to the elevated executable.
                 // Anything else is rejected before a UAC prompt appears.
                 if (
-                    command != "--gsq-lan-internal-safe-restore"
+                    command != LanServerMasterResetExecutor.SafeRestoreCommand
                     &&
-                    command != "--gsq-lan-internal-master-reset"
+                    command != LanServerMasterResetExecutor.MasterResetCommand
                 )
                 {
                     // The general catch below turns this exception into the "Maintenance Blocked"
@@ -1130,7 +1130,7 @@ namespace DalleTra
                         // Exit code 73 is the one value the elevated child can return to make this
                         // instance restart itself. Any other code leaves the app running and only
                         // refreshes this window.
-                        if (process.ExitCode == 73)
+                        if (process.ExitCode == LanServerMasterResetExecutor.RestartExitCode)
                         {
                             Application.Restart();
                         }
@@ -1151,7 +1151,7 @@ namespace DalleTra
                             // some code other than 73. When a restart was requested, the window is
                             // about to go away anyway.
                             if (process.HasExited
-                                && process.ExitCode != 73)
+                                && process.ExitCode != LanServerMasterResetExecutor.RestartExitCode)
                             {
                                 Activate();
                             }

@@ -83,8 +83,7 @@ namespace DalleTra
 
         private void UpdateLineTotal(object? sender, EventArgs e)
         {
-            decimal lineTotal = nudQuantity.Value * nudUnitPrice.Value;
-            txtLineTotal.Text = lineTotal.ToString("N2");
+            txtLineTotal.Text = (nudQuantity.Value * nudUnitPrice.Value).ToString("N2");
         }
 
         private void LoadInventoryItems()

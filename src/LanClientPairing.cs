@@ -326,7 +326,7 @@ internal static class LanClientPairing
             }
             catch (SocketException)
             {
-                throw new IOException("Could not contact the SERVER pairing service at " + host + ":37743. Confirm SERVER is logged into its dashboard and both computers use the same private network.");
+                throw new IOException("Could not contact the SERVER pairing service at " + host + ":" + PairPort + ". Confirm SERVER is logged into its dashboard and both computers use the same private network.");
             }
         }
     }
@@ -348,8 +348,7 @@ internal static class LanClientPairing
     /// </summary>
     private static string MakeFingerprint(byte[] key)
     {
-        var hash = SHA256.HashData(key);
-        return (BinaryPrimitives.ReadUInt32BigEndian(hash.AsSpan(0, 4)) % 1_000_000).ToString("D6", CultureInfo.InvariantCulture);
+        return (BinaryPrimitives.ReadUInt32BigEndian(SHA256.HashData(key).AsSpan(0, 4)) % 1_000_000).ToString("D6", CultureInfo.InvariantCulture);
     }
 
     /// <summary>
@@ -387,7 +386,6 @@ internal static class LanClientPairing
     /// </summary>
     private static async Task SendMessageAsync(StreamWriter writer, PairingMessage value, CancellationToken token)
     {
-        var message = JsonSerializer.Serialize(value);
-        await writer.WriteLineAsync(message.AsMemory(), token);
+        await writer.WriteLineAsync(JsonSerializer.Serialize(value).AsMemory(), token);
     }
 }

@@ -255,15 +255,13 @@ namespace DalleTra
 
         private TextBox CreateTextBox()
         {
-            TextBox textBox = new TextBox
+            return new TextBox
             {
                 Dock = DockStyle.Fill,
                 BorderStyle = BorderStyle.FixedSingle,
                 Margin = new Padding(0, 3, 0, 5),
                 Font = new Font("Segoe UI", 11F, FontStyle.Regular)
             };
-
-            return textBox;
         }
 
         private void LoginForm_Shown(object? sender, EventArgs e)

@@ -335,8 +335,7 @@ public class PurchaseRecordsForm : Form
         }
 
         // The Id is read from the grid's hidden column and then looked up again below.
-        int supplierId = Convert.ToInt32(supplierIdValue);
-        ShowSupplierEditor(supplierId);
+        ShowSupplierEditor(Convert.ToInt32(supplierIdValue));
     }
 
     private void ShowSupplierEditor(int supplierId)

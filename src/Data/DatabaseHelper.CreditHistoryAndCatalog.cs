@@ -138,14 +138,14 @@ ORDER BY
                             continue;
                         }
 
-                        // The marker is the fixed prefix, HashSize characters of group id, then
+                        // The marker is the fixed prefix, GroupIdLength characters of group id, then
                         // ']'; anything after it must start with '\n' for the row to count as a
                         // clean header.
-                        int markerLength = "[GSQ-CREDIT-GROUP-V1:".Length + HashSize + 1;
+                        int markerLength = "[GSQ-CREDIT-GROUP-V1:".Length + GroupIdLength + 1;
                         if (notes.Length < markerLength ||
                             notes[markerLength - 1] != ']' ||
                             !Guid.TryParseExact(
-                                notes.Substring("[GSQ-CREDIT-GROUP-V1:".Length, HashSize),
+                                notes.Substring("[GSQ-CREDIT-GROUP-V1:".Length, GroupIdLength),
                                 "N",
                                 out Guid groupId) ||
                             groupId == Guid.Empty)

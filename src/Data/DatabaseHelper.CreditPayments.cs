@@ -46,7 +46,7 @@ public static void RecordAllocatedCreditPayment(
                 "Choose a valid customer deposit amount and account.");
         }
 
-        if (newPayments == null || newPayments.Count > HashSize
+        if (newPayments == null || newPayments.Count > MaximumRepaymentAllocations
             || newPayments.Any(p => p == null))
         {
             throw new ArgumentException(
@@ -168,8 +168,7 @@ WHERE cs.Id = @CreditSaleId AND s.IsCancelled = 0;";
                 depositNumberCmd.CommandText = @"SELECT DepositNumber FROM CustomerDeposits
 WHERE Id = @DepositId;";
                 depositNumberCmd.Parameters.AddWithValue("@DepositId", depositId!.Value);
-                object? number = depositNumberCmd.ExecuteScalar();
-                depositNumber = Convert.ToString(number) ?? string.Empty;
+                depositNumber = Convert.ToString(depositNumberCmd.ExecuteScalar()) ?? string.Empty;
             }
 
             // The deposit row is written first, with the deposit number as its reference, so the
@@ -269,8 +268,7 @@ WHERE Id = @CreditSaleId
 FOR UPDATE;";
                 lockCmd.Parameters.AddWithValue("@CreditSaleId", creditSaleId);
 
-                object? lockValue = lockCmd.ExecuteScalar();
-                if (lockValue == null)
+                if (lockCmd.ExecuteScalar() == null)
                     throw new InvalidOperationException("The selected credit sale could not be found.");
             }
 
@@ -580,14 +578,14 @@ VALUES
         string notes,
         string reason)
     {
-        // The group marker is the prefix, then HashSize characters of an "N"-format Guid, then
+        // The group marker is the prefix, then GroupIdLength characters of an "N"-format Guid, then
         // ']'; notes longer than that must continue with '\n', which matches how
         // RecordAllocatedCreditPayment joins the marker and the trimmed notes.
-        int markerLength = "[GSQ-CREDIT-GROUP-V1:".Length + HashSize + 1;
+        int markerLength = "[GSQ-CREDIT-GROUP-V1:".Length + GroupIdLength + 1;
         if (notes.Length < markerLength || notes[markerLength - 1] != ']'
             || (notes.Length > markerLength && notes[markerLength] != '\n')
             || !Guid.TryParseExact(
-                notes.Substring("[GSQ-CREDIT-GROUP-V1:".Length, HashSize),
+                notes.Substring("[GSQ-CREDIT-GROUP-V1:".Length, GroupIdLength),
                 "N",
                 out Guid groupToken)
             || groupToken == Guid.Empty)
@@ -641,10 +639,10 @@ ORDER BY Id FOR UPDATE;";
             }
         }
 
-        // A group holds at most HashSize allocations plus one deposit row, and the selected
+        // A group holds at most MaximumRepaymentAllocations allocations plus one deposit row, and the selected
         // payment must be one of them; anything else means the rows fetched are not one whole
         // repayment.
-        if (rows.Count == 0 || rows.Count > HashSize + 1
+        if (rows.Count == 0 || rows.Count > MaximumRepaymentAllocations + 1
             || !rows.Any(r => r.Id == paymentId))
         {
             throw new InvalidOperationException(

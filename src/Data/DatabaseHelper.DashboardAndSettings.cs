@@ -994,11 +994,8 @@ ON DUPLICATE KEY UPDATE
                 {
                     command.CommandText = "SELECT COUNT(*) FROM Users;";
 
-                    long count =
-                        Convert.ToInt64(
-                            command.ExecuteScalar());
-
-                    return count > 0;
+                    return Convert.ToInt64(
+                        command.ExecuteScalar()) > 0;
                 }
             }
         }

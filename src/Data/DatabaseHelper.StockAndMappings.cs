@@ -41,12 +41,9 @@ FOR UPDATE;";
                         "@InventoryItemId",
                         inventoryItemId);
 
-                    object? itemExists =
-                        lockCommand.ExecuteScalar();
-
                     // A missing item gives no row, so ExecuteScalar returns null. The exception
                     // rolls back the still-empty transaction.
-                    if (itemExists is null)
+                    if (lockCommand.ExecuteScalar() is null)
                     {
                         throw new InvalidOperationException(
                             "The selected inventory item could not be found.");
@@ -282,10 +279,7 @@ FOR UPDATE;";
                         "@InventoryItemId",
                         inventoryItemId);
 
-                    object? itemExists =
-                        lockCommand.ExecuteScalar();
-
-                    if (itemExists is null)
+                    if (lockCommand.ExecuteScalar() is null)
                     {
                         throw new InvalidOperationException(
                             "The selected inventory item could not be found.");

@@ -19,6 +19,9 @@ public static partial class DatabaseHelper
     private const int PasswordIterations = 100_000;
     private const int SaltSize = 16;
     private const int HashSize = 32;
+    // A credit repayment's group id is a Guid in "N" format, 32 hexadecimal digits.
+    private const int GroupIdLength = 32;
+    private const int MaximumRepaymentAllocations = 32;
     private const string HashPrefix = "PBKDF2";
     private const string DevSchema = "dalletra_lan_dev";
     private const string DevUser = "gichosquare_lan";
@@ -191,7 +194,7 @@ public static partial class DatabaseHelper
                 $"--host={csb.Server}",
                 $"--port={csb.Port.ToString(CultureInfo.InvariantCulture)}",
                 $"--ssl-mode={(csb.SslMode == MySqlSslMode.Disabled ? "DISABLED" : "REQUIRED")}",
-                "--user=gichosquare_lan",
+                "--user=" + DevUser,
                 "--default-character-set=utf8mb4",
                 "--single-transaction",
                 "--quick",
@@ -581,8 +584,7 @@ public static partial class DatabaseHelper
                             // Each old file is validated again just before deletion, so a file
                             // that no longer matches its checksum is left for inspection rather
                             // than removed.
-                            bool validOldBackup = ValidateBackupDatabase(oldFilePath, out _);
-                            if (!validOldBackup)
+                            if (!ValidateBackupDatabase(oldFilePath, out _))
                             {
                                 continue;
                             }

@@ -11,7 +11,7 @@ internal static class LanServerMasterResetExecutor
 {
     internal const string MasterResetCommand = "--gsq-lan-internal-master-reset";
     internal const string SafeRestoreCommand = "--gsq-lan-internal-safe-restore";
-    private const int RestartExitCode = 73;
+    internal const int RestartExitCode = 73;
 
     /// <summary>
     /// The operations the recovery journal's phases name, by phase prefix, as the recovery

@@ -405,8 +405,7 @@ namespace DalleTra.Views
         {
             try
             {
-                var dt = DatabaseHelper.GetDashboardRecentSales();
-                dgvRecentSales.DataSource = dt;
+                dgvRecentSales.DataSource = DatabaseHelper.GetDashboardRecentSales();
 
                 var colSaleDate = dgvRecentSales.Columns["SaleDate"];
                 if (colSaleDate != null)
@@ -450,8 +449,7 @@ namespace DalleTra.Views
         {
             try
             {
-                var dt = DatabaseHelper.GetDashboardStockAttention();
-                dgvStockAttention.DataSource = dt;
+                dgvStockAttention.DataSource = DatabaseHelper.GetDashboardStockAttention();
 
                 var colItem = dgvStockAttention.Columns["Item"];
                 if (colItem != null) colItem.HeaderText = "Inventory Item";
@@ -525,8 +523,7 @@ namespace DalleTra.Views
         {
             try
             {
-                var dt = DatabaseHelper.GetDashboardPaymentMethods();
-                dgvDashboardPaymentMethods.DataSource = dt;
+                dgvDashboardPaymentMethods.DataSource = DatabaseHelper.GetDashboardPaymentMethods();
                 var colPaymentMethod = dgvDashboardPaymentMethods.Columns["PaymentMethod"];
                 if (colPaymentMethod != null) colPaymentMethod.HeaderText = "Payment Method";
                 var colSaleCount = dgvDashboardPaymentMethods.Columns["SaleCount"];

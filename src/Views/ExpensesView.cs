@@ -718,10 +718,8 @@ public partial class ExpensesView : UserControl
             dtpExpenseDate.Value = expenseDate;
         }
 
-        int expenseCategoryId = Convert.ToInt32(
+        cboExpenseCategory.SelectedValue = Convert.ToInt32(
             selectedRow.Cells["ExpenseCategoryId"].Value);
-
-        cboExpenseCategory.SelectedValue = expenseCategoryId;
 
         txtExpenseDescription.Text =
             selectedRow.Cells["Description"].Value?.ToString() ?? string.Empty;

@@ -695,10 +695,8 @@ public class InventoryView : UserControl
 
             foreach (DataRow unitRow in activeUnits.Rows)
             {
-                string unit =
-                    Convert.ToString(unitRow["Name"]) ?? "";
-
-                cboInventoryUnit.Items.Add(unit);
+                cboInventoryUnit.Items.Add(
+                    Convert.ToString(unitRow["Name"]) ?? "");
             }
 
             cboInventoryUnit.SelectedIndex = -1;
@@ -750,10 +748,8 @@ public class InventoryView : UserControl
 
         foreach (DataRow unitRow in activeUnits.Rows)
         {
-            string unit =
-                Convert.ToString(unitRow["Name"]) ?? "";
-
-            cboInventoryUnit.Items.Add(unit);
+            cboInventoryUnit.Items.Add(
+                Convert.ToString(unitRow["Name"]) ?? "");
         }
 
         cboInventoryUnit.SelectedIndex = -1;

@@ -1260,18 +1260,12 @@ public partial class ReportsView : UserControl
     /// </summary>
     public bool ConfirmBeforeLeavingReports()
     {
-        bool openingCashConfirmed =
-            ConfirmOpeningCashChanges();
-
-        if (!openingCashConfirmed)
+        if (!ConfirmOpeningCashChanges())
         {
             return false;
         }
 
-        bool openingNonCashConfirmed =
-            ConfirmOpeningNonCashChanges();
-
-        if (!openingNonCashConfirmed)
+        if (!ConfirmOpeningNonCashChanges())
         {
             return false;
         }

@@ -295,7 +295,7 @@ namespace DalleTra.Views
         private void InitializePaginationControls()
         {
             btnPreviousPage.Text = "Previous";
-            btnPreviousPage.Size = new Size(PageSize, 30);
+            btnPreviousPage.Size = new Size(100, 30);
             btnPreviousPage.Location = new Point(15, 650);
             btnPreviousPage.Anchor = AnchorStyles.Left | AnchorStyles.Top;
 
@@ -306,7 +306,7 @@ namespace DalleTra.Views
             lblPageInfo.Anchor = AnchorStyles.Left | AnchorStyles.Top;
 
             btnNextPage.Text = "Next";
-            btnNextPage.Size = new Size(PageSize, 30);
+            btnNextPage.Size = new Size(100, 30);
             btnNextPage.Location = new Point(350, 650);
             btnNextPage.Anchor = AnchorStyles.Left | AnchorStyles.Top;
 
@@ -626,9 +626,7 @@ namespace DalleTra.Views
                 DataGridViewRow selectedRow = dgvSalesHistory.Rows[e.RowIndex];
                 int saleId = Convert.ToInt32(selectedRow.Cells["Id"].Value);
 
-                DataTable saleItems = Data.DatabaseHelper.GetSaleItems(saleId);
-
-                dgvSaleDetails.DataSource = saleItems;
+                dgvSaleDetails.DataSource = Data.DatabaseHelper.GetSaleItems(saleId);
 
                 DataGridViewColumn? detailIdColumn = dgvSaleDetails.Columns["Id"];
                 if (detailIdColumn != null) detailIdColumn.Visible = false;

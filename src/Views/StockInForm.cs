@@ -234,8 +234,7 @@ namespace DalleTra.Views
         /// </summary>
         private void CalculateTotal(object sender, System.EventArgs e)
         {
-            var total = nudQuantity.Value * nudUnitCost.Value;
-            lblTotalCost.Text = total.ToString("N2");
+            lblTotalCost.Text = (nudQuantity.Value * nudUnitCost.Value).ToString("N2");
         }
 
         private void BtnSave_Click(object sender, System.EventArgs e)
