@@ -122,7 +122,7 @@ internal static class MySqlDatabaseInitializer
                                          System.Security.Cryptography.RandomNumberGenerator.GetBytes(32))
                                      + "!aA3";
         using (MySqlCommand createAccountCommand = new(
-            $"CREATE USER 'gichosquare_lan'@'%' IDENTIFIED BY '{applicationPassword}'",
+            $"CREATE USER 'gichosquare_lan'@'%' IDENTIFIED BY '{applicationPassword}' REQUIRE SSL",
             connection))
         {
             _ = createAccountCommand.ExecuteNonQuery();

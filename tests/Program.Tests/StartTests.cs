@@ -19,6 +19,10 @@ public sealed class StartTests
             "SELECT COUNT(*) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()")));
         Assert.Equal("gichosquare_lan", Convert.ToString(DatabaseFixture.Scalar("SELECT SUBSTRING_INDEX(USER(), '@', 1)")));
         Assert.NotEqual("", Convert.ToString(DatabaseFixture.Scalar("SELECT VARIABLE_VALUE FROM information_schema.SESSION_STATUS WHERE VARIABLE_NAME = 'Ssl_cipher'")));
+        // Without TLS the account is refused.
+        using var plain = new MySqlConnector.MySqlConnection(new MySqlConnector.MySqlConnectionStringBuilder(
+            DatabaseHelper.GetConnection().ConnectionString) { SslMode = MySqlConnector.MySqlSslMode.None }.ConnectionString);
+        Assert.Throws<MySqlConnector.MySqlException>(() => plain.Open());
     }
 
     [Fact]
