@@ -19,7 +19,7 @@ namespace DalleTra;
 /// <summary>
 /// Pairs a workstation with the main computer over TCP: one newline-terminated JSON message in each
 /// direction, the password sent RSA-OAEP encrypted under the workstation's own key after a person
-/// approves a matching six-digit code.
+/// approves a matching eighteen-digit code.
 /// </summary>
 internal static class LanClientPairing
 {
@@ -343,12 +343,15 @@ internal static class LanClientPairing
     }
 
     /// <summary>
-    /// Six-digit code from the first four hash bytes read big-endian, modulo one million; e.g. a
-    /// value of 4,000,123,456 gives "123456", and 42 gives "000042" through D6 padding.
+    /// Three six-digit groups, each from four hash bytes read big-endian, modulo one million; e.g. a
+    /// value of 4,000,123,456 gives "123456", and 42 gives "000042" through D6 padding. Eighteen
+    /// digits keep a substituted key from being searched out to match within the pairing time.
     /// </summary>
     private static string MakeFingerprint(byte[] key)
     {
-        return (BinaryPrimitives.ReadUInt32BigEndian(SHA256.HashData(key).AsSpan(0, 4)) % 1_000_000).ToString("D6", CultureInfo.InvariantCulture);
+        var hash = SHA256.HashData(key);
+        return string.Join(" ", new[] { 0, 4, 8 }.Select(offset =>
+            (BinaryPrimitives.ReadUInt32BigEndian(hash.AsSpan(offset, 4)) % 1_000_000).ToString("D6", CultureInfo.InvariantCulture)));
     }
 
     /// <summary>

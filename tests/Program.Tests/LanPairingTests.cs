@@ -33,7 +33,7 @@ public sealed class LanPairingTests
         public void Dispose() => _timer.Dispose();
     }
 
-    private static string Code(string text) => Regex.Match(text, @"PAIRING CODE: (\d{6})").Groups[1].Value;
+    private static string Code(string text) => Regex.Match(text, @"PAIRING CODE: (\d{6} \d{6} \d{6})").Groups[1].Value;
 
     [Fact]
     public void TheSignedInServerHandsItsPasswordOnlyToAClientItsUserApproves()
@@ -56,7 +56,7 @@ public sealed class LanPairingTests
             Assert.Equal(password, Environment.GetEnvironmentVariable(DalleTra.Program.PasswordVariable));
             // The CLIENT's pairing window and the SERVER's prompt showed the same code.
             var (server, client) = Assert.Single(approving.Prompts);
-            Assert.Equal(6, Code(client).Length);
+            Assert.Equal(20, Code(client).Length);
             Assert.Equal(Code(client), Code(server));
             main.Close();
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 37743).Dispose());
