@@ -36,8 +36,10 @@ start() {
         mariadb-install-db --user=mysql --datadir="$DATA" --auth-root-authentication-method=normal >/dev/null 2>&1
         fresh=1
     fi
+    # Mono's TLS client can stall a handshake for over 10 s (MySQL's connect_timeout) when several
+    # connections open at once; the longer timeout lets it finish instead of being dropped.
     mariadbd --user=mysql --datadir="$DATA" --socket="$SOCK" --pid-file="$RUN/mysqld.pid" \
-        --bind-address=127.0.0.1 --port=3306 \
+        --bind-address=127.0.0.1 --port=3306 --connect-timeout=60 \
         --ssl-cert="$RUN/server-cert.pem" --ssl-key="$RUN/server-key.pem" --ssl-ca="$RUN/server-cert.pem" \
         --log-error="$RUN/error.log" >/dev/null 2>&1 &
     for _ in $(seq 120); do
